@@ -1,0 +1,9 @@
+namespace metrologia
+{
+    using System.Windows.Forms;
+
+    public class ClassMain
+    {
+        public static MainForm ThisMainForm;
+    }
+}

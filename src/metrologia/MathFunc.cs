@@ -1,0 +1,8 @@
+namespace metrologia
+{
+    using System.Windows.Forms;
+
+    public class MathFunc
+    {
+    }
+}
