@@ -32,7 +32,7 @@ namespace metrologia
         {
             if (LogFile.FirstLaunch)
             {
-                LogFile.LogFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Application";
+                LogFile.LogFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/Application";
 
                 // Выбрать первое свободное имя лог файла
 

@@ -84,10 +84,12 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int LTR22_SetConfig(TLTR22* module);
 
+    [DllImport("*", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int TE01SetConfiguration(TE01* module, ushort mask);
 
+    [DllImport("*", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int TE01ReadCoeffFromEEPROM(TE01* module);
@@ -140,6 +142,7 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public extern static void Sleep(uint milliseconds);
 
+    [DllImport("*", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int TE01LoadRAMFromEEPROM(
@@ -170,9 +173,50 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public extern static uint GetTickCount();
 
+    [DllImport("*", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int TE01GetData(TE01* module, uint* data);
+
+    [DllImport("*", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int TE01WriteMemoryRandom(
+        TE01* module, uint address, uint count, ushort* data, uint flags);
+
+    internal delegate void AddLogUTSDelegate(string message);
+
+    /// <summary>
+    /// Внешний приёмник строк журнала, пока не задан - null
+    /// </summary>
+    internal static AddLogUTSDelegate AddLogUTS;
+
+    /// <summary>
+    /// Итог верификации: 0 - пройдена, -1 - ошибка
+    /// </summary>
+    internal static int VerificationResult;
+
+    internal static void AddLogMessageUTS(string message)
+    {
+        if (AddLogUTS != null)
+        {
+            AddLogUTS(message);
+        }
+    }
+
+    unsafe internal static int Initialize(TCONTEXT* tc, TLTR22* module)
+    {
+        int error = LTR22_Open(module, tc->ServerAddress, tc->ServerPort, tc->CrateSerial, tc->Slot);
+        if (error == 0)
+        {
+            error = LTR22_GetCalibrovka(module);
+        }
+        metrologia.MainForm.module = module;
+        metrologia.MainForm.te01 = (TE01*)malloc((uint)sizeof(TE01));
+        memset(metrologia.MainForm.te01, 0, (uint)sizeof(TE01));
+        Initialize(metrologia.MainForm.te01);
+        return error;
+    }
 
     internal static void ErrorWork(Exception ex)
     {
@@ -258,12 +302,12 @@ internal partial class Module1
         {
             for (i = 0; i < 4; i++)
             {
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x18) = 1f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x1c) = 1f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x20) = 1f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x24) = 1f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 40) = 1f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x2c) = 1f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x18) = 1f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x1c) = 1f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x20) = 1f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x24) = 1f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 40) = 1f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x2c) = 1f;
             }
         }
     }
@@ -276,12 +320,12 @@ internal partial class Module1
         {
             for (i = 0; i < 4; i++)
             {
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x48) = (float)0.030517578f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x4c) = (float)0.009155273f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 80) = (float)0.0030517578f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x54) = (float)0.00091552734f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x58) = (float)0.30517578f;
-                *(float*)(((int)module) + 660 + (i * 2400) + (num * 96) + 0x5c) = (float)0.091552734f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x48) = (float)0.030517578f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x4c) = (float)0.009155273f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 80) = (float)0.0030517578f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x54) = (float)0.00091552734f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x58) = (float)0.30517578f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x5c) = (float)0.091552734f;
             }
         }
     }
@@ -290,7 +334,7 @@ internal partial class Module1
     {
         double temp;
         double result;
-        temp = NumPset * *(float*)(((int)module) + 660 + (NumChannel * 2400) + (*(int*)(((int)module) + 56) * 96) + 24 + (CalibrationSettings.GetRangeNumberByValue(RangeAmp) * 4)) + *(float*)(((int)module) + 660 + (NumChannel * 2400) + (*(int*)(((int)module) + 56) * 96) + (CalibrationSettings.GetRangeNumberByValue(RangeAmp) * 4));
+        temp = NumPset * *(float*)(((long)module) + 660 + (NumChannel * 2400) + (*(int*)(((long)module) + 56) * 96) + 24 + (CalibrationSettings.GetRangeNumberByValue(RangeAmp) * 4)) + *(float*)(((long)module) + 660 + (NumChannel * 2400) + (*(int*)(((long)module) + 56) * 96) + (CalibrationSettings.GetRangeNumberByValue(RangeAmp) * 4));
         temp = temp * RangeAmp / 32768.0;
 
         result = temp;
@@ -444,14 +488,14 @@ internal partial class Module1
 
         TE01ReadCoeffFromEEPROM(te01);
 
-        *(short*)(((int)te01) + 36) = (short)10000;
-        *(short*)(((int)te01) + 34) = (short)(-10000);
-        *(sbyte*)(((int)te01) + 33) = (sbyte)0;
-        *(sbyte*)(((int)te01) + 41) = (sbyte)0;
-        *(sbyte*)(((int)te01) + 44) = (sbyte)0;
-        *(short*)(((int)te01) + 42) = (short)4000;
-        *((double*)(((int)te01) + 84)) = 0.0;
-        *(short*)(((int)te01) + 82) = 0;
+        *(short*)(((long)te01) + 36) = (short)10000;
+        *(short*)(((long)te01) + 34) = (short)(-10000);
+        *(sbyte*)(((long)te01) + 33) = (sbyte)0;
+        *(sbyte*)(((long)te01) + 41) = (sbyte)0;
+        *(sbyte*)(((long)te01) + 44) = (sbyte)0;
+        *(short*)(((long)te01) + 42) = (short)4000;
+        *((double*)(((long)te01) + 84)) = 0.0;
+        *(short*)(((long)te01) + 82) = 0;
 
 
         TE01SetConfiguration(te01, 0xff00);
@@ -461,7 +505,7 @@ internal partial class Module1
     {
         int result;
 
-		if (*(byte*)(((int)te01) + 50) == 0x17)
+		if (*(byte*)(((long)te01) + 50) == 0x17)
 		{
 		    result = 1;
 		}
@@ -478,11 +522,11 @@ internal partial class Module1
         int error;
         double d, d2;
         error = TE01GetData(te01, null);
-		d2 = (double)(*(uint*)(((int)te01) + 70));
+		d2 = (double)(*(uint*)(((long)te01) + 70));
 
         d = 0.0;
 
-        switch (*(byte*)(((int)te01) + 41))
+        switch (*(byte*)(((long)te01) + 41))
         {
             case 0:
 				d = 24400.0;
@@ -507,7 +551,7 @@ internal partial class Module1
 
         d2 = ((d2 * d) / 16777216.0);
         d2 -= (d/2);
-		d2 = ((d2 * *(double*)(((int)te01) + 92 + *(byte*)(((int)te01) + 41) * 8)) + *(double*)(((int)te01) + 132 + *(byte*)(((int)te01) + 41) * 8));
+		d2 = ((d2 * *(double*)(((long)te01) + 92 + *(byte*)(((long)te01) + 41) * 8)) + *(double*)(((long)te01) + 132 + *(byte*)(((long)te01) + 41) * 8));
 		*val = d2;
 
         return error;
@@ -540,7 +584,7 @@ internal partial class Module1
             n = 0;
         }
 
-        *(sbyte*)(((int)te01) + 41) = (sbyte)n;
+        *(sbyte*)(((long)te01) + 41) = (sbyte)n;
 		TE01SetConfiguration(te01,8192);
 		Sleep(3000);
 
@@ -549,15 +593,15 @@ internal partial class Module1
 
     unsafe internal static void SetAModule_Config(TE01* te01, int ch1_connection, int ch2_connection, int gnd32_connection, int voltmeter_connection)
     {
-        *(sbyte*)(((int)te01) + 52) = (sbyte)((ch1_connection & 3) | ((gnd32_connection & 3) << 4));
+        *(sbyte*)(((long)te01) + 52) = (sbyte)((ch1_connection & 3) | ((gnd32_connection & 3) << 4));
 
         if (ch2_connection == 2)
         {
             ch2_connection = 0;
         }
 
-        *(sbyte*)((int)te01 + 52) = (sbyte)(*(byte*)((int)te01 + 52) | ((ch2_connection & 3) << 2));
-        *(sbyte*)(((int)te01) + 53) = (sbyte)(voltmeter_connection & 3);
+        *(sbyte*)((long)te01 + 52) = (sbyte)(*(byte*)((long)te01 + 52) | ((ch2_connection & 3) << 2));
+        *(sbyte*)(((long)te01) + 53) = (sbyte)(voltmeter_connection & 3);
 
 
         TE01SetConfiguration(te01, 32768);
@@ -565,7 +609,7 @@ internal partial class Module1
 
     unsafe internal static void SetExt_Inputs(TE01* pte01, int inputs)
     {
-        *(sbyte*)(((int)pte01) + 54) = (sbyte)inputs;
+        *(sbyte*)(((long)pte01) + 54) = (sbyte)inputs;
 
         TE01SetConfiguration(pte01, 32768);
     }
@@ -588,7 +632,7 @@ internal partial class Module1
                 case 0:
                     for (i = 0; i < 20000; i++)
                     {
-                        *((ushort*)(numPtr + i)) = (ushort)((((uint)(sin(((i * 2) * Math.PI) / 19999.0) * 0x7fff)) & 0xffff) + 0x8000);
+                        *((ushort*)(numPtr + i)) = (ushort)((((uint)(int)(sin(((i * 2) * Math.PI) / 19999.0) * 0x7fff)) & 0xffff) + 0x8000);
                     }
                     result = TE01WriteMemoryRandom(te01, 0, 20000, numPtr, 0);
                     break;
@@ -621,7 +665,7 @@ internal partial class Module1
                 case 0:
                     for (i = 0; i < 20000; i++)
                     {
-                        *((ushort*)(numPtr + i)) = (ushort)(((uint)(sin(((i * 2) * Math.PI) / 19999.0) * 0x7fff) & 0xffff) + 0x8000);
+                        *((ushort*)(numPtr + i)) = (ushort)(((uint)(int)(sin(((i * 2) * Math.PI) / 19999.0) * 0x7fff) & 0xffff) + 0x8000);
                     }
                     result = TE01WriteMemoryRandom(te01, 1048576, 20000, numPtr, 0);
                     break;
@@ -660,7 +704,7 @@ internal partial class Module1
             result = 0;
         }
 
-        val = (val * *(double*)(((int)pte01) + 300 + result * 8)) + *(double*)(((int)pte01) + 332 + result * 8);
+        val = (val * *(double*)(((long)pte01) + 300 + result * 8)) + *(double*)(((long)pte01) + 332 + result * 8);
 
         d2 = 0.0;
 
@@ -705,8 +749,8 @@ internal partial class Module1
 		}
 
         ushort num2 = (ushort)(((uint)val) & 0xffff);
-        *(sbyte*)(((int)pte01) + 38) = (sbyte)result;
-		*(ushort*)(((int)pte01) + 39) = num2;
+        *(sbyte*)(((long)pte01) + 38) = (sbyte)result;
+		*(ushort*)(((long)pte01) + 39) = num2;
 
         result = TE01SetConfiguration(pte01, 4096);
         if (result == 0)
@@ -720,7 +764,7 @@ internal partial class Module1
 
     unsafe internal static int SetUADC_Config(TE01* te01, int Source)
     {
-        *(sbyte*)(((int)te01) + 44) = (sbyte)Source;
+        *(sbyte*)(((long)te01) + 44) = (sbyte)Source;
         int result = TE01SetConfiguration(te01, 40960);
         return result;
     }
@@ -729,5 +773,60 @@ internal partial class Module1
     {
         double result = fabs(_X);
         return result;
+    }
+
+    unsafe internal static void AutoCalibrateADC(TE01* te01, TLTR22* module)
+    {
+        throw new NotImplementedException("автокалибровка");
+    }
+
+    unsafe internal static void VerifyCalibrateADC_DC(TE01* te01, TLTR22* module)
+    {
+        throw new NotImplementedException("верификация DC");
+    }
+
+    unsafe internal static void VerifyCalibrateADC_AC(TE01* te01, TLTR22* module)
+    {
+        throw new NotImplementedException("верификация AC");
+    }
+
+    unsafe internal static void Verify_SNR(TE01* te01, TLTR22* module)
+    {
+        throw new NotImplementedException("проверка SNR");
+    }
+
+    unsafe internal static void Verify_SinFaz(TE01* te01, TLTR22* module)
+    {
+        throw new NotImplementedException("проверка синфазной помехи");
+    }
+
+    unsafe internal static void Verify_AFC(TE01* te01, TLTR22* module, bool DC)
+    {
+        throw new NotImplementedException("проверка АЧХ");
+    }
+
+    unsafe internal static void Verify_Threshold(TE01* te01, TLTR22* module)
+    {
+        throw new NotImplementedException("проверка переполнений");
+    }
+
+    unsafe internal static void ProcessPhaze(TE01* te01, TLTR22* module)
+    {
+        throw new NotImplementedException("сравнение фаз двух модулей");
+    }
+
+    unsafe internal static void ProcessPhazeOneModule(TE01* te01, TLTR22* module)
+    {
+        throw new NotImplementedException("сравнение фаз каналов");
+    }
+
+    unsafe internal static double GetUADC_Val(TE01* te01, int count, bool setRange, double expected)
+    {
+        throw new NotImplementedException("АЦП U");
+    }
+
+    unsafe internal static int SetFDAC_DCValue(TE01* te01, int Value, bool UseMhzExit)
+    {
+        throw new NotImplementedException("быстрый ЦАП");
     }
 }

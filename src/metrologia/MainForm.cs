@@ -367,6 +367,11 @@ namespace metrologia
       thread.Start();
     }
 
+    private void WriteBroaching()
+    {
+      throw new NotImplementedException("запись коэффициентов");
+    }
+
     private unsafe void buttonSaveCalibCoeff_Click(object sender, EventArgs e)
     {
       SaveFileDialog dialog = new SaveFileDialog();
@@ -520,6 +525,12 @@ namespace metrologia
           break;
       }
       RunProcess = false;
+    }
+
+    private void checkBoxUseInternalCommutation_Click(object sender, EventArgs e)
+    {
+      CalibrationSettings.CalibrationSettingsThis.UseInternalConnectADC_DAC_TE01 = checkBoxUseInternalCommutation.Checked;
+      CalibrationSettingsThis.SaveCalibrationSettings();
     }
 
     private void buttonStartAdditional_Click(object sender, EventArgs e)

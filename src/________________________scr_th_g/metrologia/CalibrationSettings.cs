@@ -138,7 +138,7 @@ namespace metrologia
       {
         CurrentInstanse = new CalibrationSettings();
         CalibrationSettingsThis = new CalibrationSettingsStruct();
-        CalibrationFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\CalibrationSettings.xml";
+        CalibrationFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/CalibrationSettings.xml";
       }
       return CurrentInstanse;
     }
@@ -150,6 +150,16 @@ namespace metrologia
       xmlSer = new XmlSerializer(CalibrationSettingsThis.GetType());
       filStr = new StreamWriter(CalibrationFilePath);
       xmlSer.Serialize(filStr, CalibrationSettingsThis);
+      filStr.Close();
+    }
+
+    public void LoadCalibrationSettings()
+    {
+      StreamReader filStr = null;
+      XmlSerializer xmlSer = null;
+      xmlSer = new XmlSerializer(CalibrationSettingsThis.GetType());
+      filStr = new StreamReader(CalibrationFilePath);
+      CalibrationSettingsThis = (CalibrationSettingsStruct)xmlSer.Deserialize(filStr);
       filStr.Close();
     }
 
@@ -319,7 +329,7 @@ namespace metrologia
     /// <summary>
     /// Структура CalibrationSettings
     /// </summary>
-    public static ValueType CalibrationSettingsThis;
+    public static CalibrationSettingsStruct CalibrationSettingsThis;
 
   }
 }

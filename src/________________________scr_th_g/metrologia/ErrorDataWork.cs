@@ -17,7 +17,7 @@ namespace metrologia
     /// </summary>
     public ErrorDataWork()
     {
-      ErrorFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Error.log";
+      ErrorFilePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/Error.log";
       if (FirstLaunch)
       {
         File.Delete(ErrorFilePath);

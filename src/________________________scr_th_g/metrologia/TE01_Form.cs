@@ -418,6 +418,11 @@ namespace metrologia
       }
     }
 
+    private void buttonStartGenerationFDAC_Click(object sender, System.EventArgs e)
+    {
+      throw new NotImplementedException("генерация быстрого ЦАП");
+    }
+
     private void TE01Form_FormClosing(object sender, FormClosingEventArgs e)
     {
       ReadThreadRunning = false;
