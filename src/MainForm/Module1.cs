@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using metrologia;
 using System.Runtime.InteropServices;
@@ -775,58 +776,721 @@ internal partial class Module1
         return result;
     }
 
-    unsafe internal static void AutoCalibrateADC(TE01* te01, TLTR22* module)
-    {
-        throw new NotImplementedException("автокалибровка");
-    }
-
-    unsafe internal static void VerifyCalibrateADC_DC(TE01* te01, TLTR22* module)
-    {
-        throw new NotImplementedException("верификация DC");
-    }
-
-    unsafe internal static void VerifyCalibrateADC_AC(TE01* te01, TLTR22* module)
-    {
-        throw new NotImplementedException("верификация AC");
-    }
-
-    unsafe internal static void Verify_SNR(TE01* te01, TLTR22* module)
-    {
-        throw new NotImplementedException("проверка SNR");
-    }
-
-    unsafe internal static void Verify_SinFaz(TE01* te01, TLTR22* module)
-    {
-        throw new NotImplementedException("проверка синфазной помехи");
-    }
-
-    unsafe internal static void Verify_AFC(TE01* te01, TLTR22* module, bool DC)
-    {
-        throw new NotImplementedException("проверка АЧХ");
-    }
-
-    unsafe internal static void Verify_Threshold(TE01* te01, TLTR22* module)
-    {
-        throw new NotImplementedException("проверка переполнений");
-    }
-
-    unsafe internal static void ProcessPhaze(TE01* te01, TLTR22* module)
-    {
-        throw new NotImplementedException("сравнение фаз двух модулей");
-    }
-
-    unsafe internal static void ProcessPhazeOneModule(TE01* te01, TLTR22* module)
-    {
-        throw new NotImplementedException("сравнение фаз каналов");
-    }
-
     unsafe internal static double GetUADC_Val(TE01* te01, int count, bool setRange, double expected)
     {
-        throw new NotImplementedException("АЦП U");
+        int i;
+        double val;
+        double sum = 0.0;
+
+        if (setRange)
+        {
+            SetADC_Range(te01, expected, expected);
+        }
+        for (i = 0; i < count; i++)
+        {
+            GetUADC_Val(te01, &val);
+            sum += val;
+        }
+        return sum / count;
     }
 
     unsafe internal static int SetFDAC_DCValue(TE01* te01, int Value, bool UseMhzExit)
     {
-        throw new NotImplementedException("быстрый ЦАП");
+        *(sbyte*)(((long)te01) + 33) = (sbyte)((UseMhzExit && (Check_TE01A11(te01) == 1)) ? 2 : 0);
+        *(short*)(((long)te01) + 82) = (short)Value;
+
+        return TE01SetConfiguration(te01, 0x4000);
+    }
+
+    /// <summary>
+    /// Запускает синус на быстром ЦАП: таблица в ОЗУ стенда (или через EEPROM), частота, Гц, и амплитуда, мВ
+    /// </summary>
+    unsafe internal static int SetFDAC_Sin(TE01* te01, double Frequency, double Amplitude, bool UseEEPROM, bool UseMhzExit)
+    {
+        int result;
+
+        if (UseEEPROM)
+        {
+            result = LoadEEPROMSygnal(te01, 0);
+            if (result == 0)
+            {
+                result = TE01LoadRAMFromEEPROM(te01, 1048576, 0, 20000);
+            }
+        }
+        else
+        {
+            result = LoadRAMSygnal(te01, 0);
+        }
+        if (result != 0)
+        {
+            return result;
+        }
+
+        *(sbyte*)(((long)te01) + 33) = (sbyte)((UseMhzExit && (Check_TE01A11(te01) == 1)) ? 3 : 1);
+        *(short*)(((long)te01) + 42) = (short)20000;
+        *(short*)(((long)te01) + 82) = (short)0;
+        *(double*)(((long)te01) + 84) = Frequency;
+        *(double*)(((long)te01) + 176) = Amplitude;
+
+        return TE01SetConfiguration(te01, 0x4000);
+    }
+
+    /// <summary>
+    /// Синус из настроек на входах каналов
+    /// </summary>
+    unsafe internal static void StartSygnal(TE01* te01, double Frequency, double Amplitude)
+    {
+        int error = SetFDAC_Sin(te01, Frequency, Amplitude, !CalibrationSettings.CalibrationSettingsThis.SendArrayRAM_ACVerification, CalibrationSettings.CalibrationSettingsThis.UseHighBandModeOnFastDAC);
+        if (error != 0)
+        {
+            throw new Exception("Не запускается генерация быстрого ЦАП " + error.ToString());
+        }
+    }
+
+    /// <summary>
+    /// Медленный ЦАП на входы каналов (Differential: U+ и U-, на входе удвоенное напряжение),
+    /// АЦП U на выход ЦАП внутри TE01 или на клеммы, соединённые со входами
+    /// </summary>
+    unsafe internal static void ConnectSlowDAC(TE01* te01, bool Differential)
+    {
+        bool inside = CalibrationSettings.CalibrationSettingsThis.UseInternalConnectADC_DAC_TE01;
+
+        SetExt_Inputs(te01, 0);
+        SetAModule_Config(te01, 1, Differential ? 1 : 0, 0, inside ? 0 : 1);
+        SetUADC_Config(te01, inside ? 3 : 0);
+    }
+
+    /// <summary>
+    /// Выбран ли диапазон, мВ, в comboBoxAutogenerationRanges
+    /// </summary>
+    internal static bool RangeSelected(double Range_mV)
+    {
+        int selected = metrologia.ClassMain.ThisMainForm.comboBoxAutogenerationRanges.SelectedIndex;
+
+        return (selected <= 0) || (CalibrationSettings.ModuleRangeValuesMvByOrder[selected - 1] == Range_mV);
+    }
+
+    /// <summary>
+    /// Частота дискретизации, выбранная в comboBoxVerificationFreq, иначе Frequency
+    /// </summary>
+    internal static double SelectedFrequency(double Frequency)
+    {
+        ComboBox combo = metrologia.ClassMain.ThisMainForm.comboBoxVerificationFreq;
+
+        if (combo.SelectedIndex > 0)
+        {
+            return double.Parse(combo.SelectedItem.ToString());
+        }
+        return Frequency;
+    }
+
+    internal static bool Stopped()
+    {
+        return !metrologia.ClassMain.ThisMainForm.RunProcess;
+    }
+
+    /// <summary>
+    /// Точная частота дискретизации модуля, Гц
+    /// </summary>
+    unsafe internal static double GetFreqDiskr(TLTR22* module)
+    {
+        return 20000000.0 / (128.0 * *(byte*)(((long)module) + 52) * ((*(byte*)(((long)module) + 53) == 1) ? 3 : 2));
+    }
+
+    /// <summary>
+    /// Ближайшая к Frequency частота с целым числом периодов в Count отсчётах
+    /// </summary>
+    internal static double CoherentFrequency(double Frequency, double FreqDiskr, int Count)
+    {
+        return Math.Max(1.0, Math.Round(Frequency * Count / FreqDiskr)) * FreqDiskr / Count;
+    }
+
+    /// <summary>
+    /// Диапазон, мВ, всех каналов и режим входа (AC - без постоянной составляющей)
+    /// </summary>
+    unsafe internal static void SetModuleRange(TLTR22* module, double Range_mV, bool AC)
+    {
+        int i;
+        int error = 0;
+
+        *(byte*)(((long)module) + 40) = (byte)(AC ? 1 : 0);
+        for (i = 0; (i < 4) && (error == 0); i++)
+        {
+            error = LTR22_SetADCRange(module, (byte)CalibrationSettings.GetRangeNumberByValue(Range_mV), (byte)i);
+        }
+        if (error == 0)
+        {
+            error = LTR22_SetConfig(module);
+        }
+        if (error != 0)
+        {
+            throw new Exception("Не устанавливается диапазон модуля " + error.ToString());
+        }
+    }
+
+    /// <summary>
+    /// Count отсчётов каждого канала запущенного модуля: коды или, с Calibrate, мВ
+    /// </summary>
+    unsafe internal static double[][] GetChannels(TLTR22* module, int Count, double Range_mV, bool Calibrate)
+    {
+        int i, ch;
+        int error;
+        double[] data = new double[Count * 4];
+        double[][] result = new double[4][];
+
+        fixed (double* p = data)
+        {
+            error = LTR22_GetADCData(module, p, (uint)data.Length, 5000, false, false);
+        }
+        if (error != 0)
+        {
+            throw new Exception("Не принимаются данные модуля " + error.ToString());
+        }
+        for (ch = 0; ch < 4; ch++)
+        {
+            result[ch] = new double[Count];
+            for (i = 0; i < Count; i++)
+            {
+                result[ch][i] = Calibrate ? GetCalibVolts(module, Range_mV, ch, data[i * 4 + ch]) : data[i * 4 + ch];
+            }
+        }
+        return result;
+    }
+
+    unsafe internal static double[][] ReadChannels(TLTR22* module, int Count, double Range_mV, bool Calibrate)
+    {
+        int error = LTR22_StartADC(module, false);
+
+        if (error != 0)
+        {
+            throw new Exception("Не запускается сбор данных модуля " + error.ToString());
+        }
+        try
+        {
+            return GetChannels(module, Count, Range_mV, Calibrate);
+        }
+        finally
+        {
+            LTR22_StopADC(module);
+        }
+    }
+
+    /// <summary>
+    /// Амплитуда и фаза (радианы) составляющей частоты Frequency в отсчётах (cfft)
+    /// </summary>
+    internal static double GetHarmonic(double[] Values, double Frequency, double FreqDiskr, out double Phase)
+    {
+        int n = Values.Length;
+        int k = (int)Math.Round(Frequency * n / FreqDiskr);
+        double[] Re = new double[n];
+        double[] Im = new double[n];
+
+        cfft(Values, n, Re, Im);
+        Phase = Math.Atan2(Im[k], Re[k]);
+        return 2d * sqrtl(Re[k] * Re[k] + Im[k] * Im[k]);
+    }
+
+    /// <summary>
+    /// Коды диапазона в режиме DC: для каждого канала среднее при каждом напряжении медленного ЦАП,
+    /// напряжения по АЦП U в Reference
+    /// </summary>
+    unsafe internal static double[,] MeasureDC(TE01* te01, TLTR22* module, double Range_mV, double[] Voltage, bool Calibrate, double[] Reference)
+    {
+        int i, ch;
+        double[][] data;
+        double[,] result = new double[4, Voltage.Length];
+
+        for (i = 0; (i < Voltage.Length) && !Stopped(); i++)
+        {
+            SetSDAC_Value(te01, Voltage[i]);
+            Reference[i] = GetUADC_Val(te01, 10, true, Voltage[i]);
+            data = ReadChannels(module, 1024, Range_mV, Calibrate);
+            for (ch = 0; ch < 4; ch++)
+            {
+                result[ch, i] = data[ch].Average();
+            }
+        }
+        return result;
+    }
+
+    unsafe internal static void AutoCalibrateADC(TE01* te01, TLTR22* module)
+    {
+        int f, r, ch, i;
+        int number;
+        double range, mx, my, sxx, sxy, scale, offset;
+        double[] reference = new double[3];
+        double[] voltage = new double[3];
+        double[,] codes;
+        float* block;
+        CalibrationSettings.AutoCalibrateFreqStruct[] freqs = CalibrationSettings.CalibrationSettingsThis.AutoCalibrateSettings.AutoCalibrateFreq;
+
+        ConnectSlowDAC(te01, false);
+        for (f = 0; f < freqs.Length; f++)
+        {
+            if (SelectedFrequency(freqs[f].AutocalibrationFrequency) != freqs[f].AutocalibrationFrequency)
+            {
+                continue;
+            }
+            CalibrationSettings.SetFrequency(module, freqs[f].AutocalibrationFrequency);
+            for (r = 0; r < CalibrationSettings.NumRanges; r++)
+            {
+                range = CalibrationSettings.ModuleRangeValuesMvByOrder[r];
+                if (!RangeSelected(range))
+                {
+                    continue;
+                }
+                AddLogMessage("Автокалибровка: частота " + freqs[f].AutocalibrationFrequency.ToString() + " Гц, диапазон " + CalibrationSettings.ModuleRangesNamesByOrders[r]);
+                SetModuleRange(module, range, false);
+                voltage[0] = freqs[f].AutoCalibrateRangeSettings[r].MinimumU_AutoCaliberChannel;
+                voltage[1] = freqs[f].AutoCalibrateRangeSettings[r].ZeroU_AutoCaliberChannel;
+                voltage[2] = freqs[f].AutoCalibrateRangeSettings[r].MaximumU_AutoCaliberChannel;
+                codes = MeasureDC(te01, module, range, voltage, false, reference);
+                if (Stopped())
+                {
+                    return;
+                }
+
+                // Приведение кодов к эталону АЦП U методом наименьших квадратов: код эталона = scale * код + offset
+                number = CalibrationSettings.GetRangeNumberByValue(range);
+                for (ch = 0; ch < 4; ch++)
+                {
+                    mx = my = sxx = sxy = 0.0;
+                    for (i = 0; i < 3; i++)
+                    {
+                        mx += codes[ch, i] / 3.0;
+                        my += reference[i] * 32768.0 / range / 3.0;
+                    }
+                    for (i = 0; i < 3; i++)
+                    {
+                        sxx += (codes[ch, i] - mx) * (codes[ch, i] - mx);
+                        sxy += (codes[ch, i] - mx) * (reference[i] * 32768.0 / range - my);
+                    }
+                    scale = sxy / sxx;
+                    offset = my - scale * mx;
+                    block = (float*)(((long)module) + 660 + (ch * 2400) + (*(int*)(((long)module) + 56) * 96));
+                    block[6 + number] = (float)scale;
+                    block[number] = (float)offset;
+                    AddLogMessage("  канал " + (ch + 1).ToString() + ": K = " + scale.ToString("f6") + ", Z = " + offset.ToString("f6"));
+                }
+            }
+        }
+    }
+
+    unsafe internal static void VerifyCalibrateADC_DC(TE01* te01, TLTR22* module)
+    {
+        int ch, i;
+        double error;
+        double[] reference;
+        double[,] values;
+        CalibrationSettings.DCParametersStruct p = CalibrationSettings.CalibrationSettingsThis.DCParameters;
+
+        SetVerificationResult(0);
+        ConnectSlowDAC(te01, false);
+        double fs = CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
+        foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+        {
+            if (!RangeSelected(rp.Range))
+            {
+                continue;
+            }
+            SetModuleRange(module, rp.Range, false);
+            reference = new double[rp.Voltage.Length];
+            values = MeasureDC(te01, module, rp.Range, rp.Voltage, true, reference);
+            if (Stopped())
+            {
+                return;
+            }
+            for (i = 0; i < rp.Voltage.Length; i++)
+            {
+                for (ch = 0; ch < 4; ch++)
+                {
+                    error = (values[ch, i] - reference[i]) / rp.Range * 100.0;
+                    AddLogMessage(string.Format("DC {0} Гц, диапазон {1} мВ, канал {2}: задано {3} мВ, АЦП U {4:f4} мВ, измерено {5:f4} мВ, погрешность {6:f4} % (допуск {7} %)",
+                        fs, rp.Range, ch + 1, rp.Voltage[i], reference[i], values[ch, i], error, rp.MaxError));
+                    SetVerificationResult((abs(error) <= rp.MaxError) ? 1 : 3);
+                }
+            }
+        }
+    }
+
+    unsafe internal static void Verify_Threshold(TE01* te01, TLTR22* module)
+    {
+        int ch, n, code;
+        bool expected;
+        uint[] words = new uint[4096];
+        double[] values = new double[4096];
+        byte[] overflow = new byte[4];
+        CalibrationSettings.DCParametersStruct p = CalibrationSettings.CalibrationSettingsThis.ThresholdParameters;
+
+        SetVerificationResult(0);
+        ConnectSlowDAC(te01, true);
+        CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
+        foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+        {
+            if (!RangeSelected(rp.Range))
+            {
+                continue;
+            }
+            SetModuleRange(module, rp.Range, false);
+            foreach (double u in rp.Voltage)
+            {
+                if (Stopped())
+                {
+                    return;
+                }
+                SetSDAC_Value(te01, u / 2.0);
+                code = (int)(u * 32768.0 / rp.Range);
+                expected = RangeADCPset(code) != code;
+                n = LTR22_StartADC(module, false);
+                fixed (uint* w = words)
+                fixed (double* v = values)
+                fixed (byte* o = overflow)
+                {
+                    if (n == 0)
+                    {
+                        n = LTR22_Recv(module, w, null, (uint)words.Length, 1000);
+                    }
+                    if (n > 0)
+                    {
+                        n = LTR22_ProcessData(module, w, v, (uint)n, false, false, o);
+                    }
+                }
+                LTR22_StopADC(module);
+                if (n < 0)
+                {
+                    throw new Exception("Не принимаются данные модуля " + n.ToString());
+                }
+                for (ch = 0; ch < 4; ch++)
+                {
+                    AddLogMessage(string.Format("Переполнение, диапазон {0} мВ, канал {1}: подано {2} мВ, переполнение {3}, ожидалось {4}",
+                        rp.Range, ch + 1, u, overflow[ch] != 0 ? "есть" : "нет", expected ? "есть" : "нет"));
+                    SetVerificationResult(((overflow[ch] != 0) == expected) ? 1 : 3);
+                }
+            }
+        }
+    }
+
+    unsafe internal static void VerifyCalibrateADC_AC(TE01* te01, TLTR22* module)
+    {
+        const int Count = 4096;
+        int ch;
+        double fs, f, amplitude, error, maxError, phase;
+        double[][] data;
+
+        SetVerificationResult(0);
+        SetExt_Inputs(te01, 0);
+        SetAModule_Config(te01, 2, 0, 0, 0);
+        foreach (CalibrationSettings.ACParametersStruct p in CalibrationSettings.CalibrationSettingsThis.ACParameters)
+        {
+            if (SelectedFrequency(p.FrequencyDiskretization) != p.FrequencyDiskretization)
+            {
+                continue;
+            }
+            CalibrationSettings.SetFrequency(module, p.FrequencyDiskretization);
+            fs = GetFreqDiskr(module);
+            foreach (CalibrationSettings.ACParametersFrequencyGeneration g in p.FrequencyGenerationParameters)
+            {
+                f = CoherentFrequency(g.Frequency, fs, Count);
+                foreach (CalibrationSettings.RangeParametersStructAC rp in p.RangeParameters)
+                {
+                    if (!RangeSelected(rp.Range))
+                    {
+                        continue;
+                    }
+                    maxError = Array.Find(g.RangeParametersError, e => e.Range == rp.Range).MaxError;
+                    SetModuleRange(module, rp.Range, true);
+                    foreach (double u in rp.Voltage)
+                    {
+                        if (Stopped())
+                        {
+                            return;
+                        }
+                        StartSygnal(te01, f, u);
+                        data = ReadChannels(module, Count, rp.Range, true);
+                        for (ch = 0; ch < 4; ch++)
+                        {
+                            amplitude = GetHarmonic(data[ch], f, fs, out phase);
+                            error = (amplitude - u) / u * 100.0;
+                            AddLogMessage(string.Format("AC {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: амплитуда {4} мВ, измерено {5:f4} мВ, погрешность {6:f4} % (допуск {7} %)",
+                                fs, f, rp.Range, ch + 1, u, amplitude, error, maxError));
+                            SetVerificationResult((abs(error) <= maxError) ? 1 : 3);
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    unsafe internal static void Verify_SNR(TE01* te01, TLTR22* module)
+    {
+        const int Count = 4096;
+        int ch, j, k;
+        double fs, f, signal, noise, snr;
+        double[] Re = new double[Count];
+        double[] Im = new double[Count];
+        double[][] data;
+        CalibrationSettings.ParametersStructOverall p = CalibrationSettings.CalibrationSettingsThis.SNRParameters;
+
+        SetVerificationResult(0);
+        SetExt_Inputs(te01, 0);
+        SetAModule_Config(te01, 2, 0, 0, 0);
+        CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
+        fs = GetFreqDiskr(module);
+        foreach (double generation in p.FrequencyGeneration)
+        {
+            f = CoherentFrequency(generation, fs, Count);
+            k = (int)Math.Round(f * Count / fs);
+            foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+            {
+                if (!RangeSelected(rp.Range))
+                {
+                    continue;
+                }
+                if (Stopped())
+                {
+                    return;
+                }
+                SetModuleRange(module, rp.Range, true);
+                StartSygnal(te01, f, rp.Voltage[0]);
+                data = ReadChannels(module, Count, rp.Range, true);
+                for (ch = 0; ch < 4; ch++)
+                {
+                    // Сигнал - бины генерации, шум - все остальные до половины частоты дискретизации
+                    Remove_DC(data[ch], 0, Count);
+                    cfft(data[ch], Count, Re, Im);
+                    signal = noise = 0.0;
+                    for (j = 0; j <= Count / 2; j++)
+                    {
+                        if (Math.Abs(j - k) <= 2)
+                        {
+                            signal += Re[j] * Re[j] + Im[j] * Im[j];
+                        }
+                        else
+                        {
+                            noise += Re[j] * Re[j] + Im[j] * Im[j];
+                        }
+                    }
+                    snr = 10.0 * Math.Log10(signal / noise);
+                    AddLogMessage(string.Format("SNR {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: амплитуда {4} мВ, сигнал/шум {5:f2} дБ (не менее {6} дБ)",
+                        fs, f, rp.Range, ch + 1, rp.Voltage[0], snr, rp.MaxError));
+                    SetVerificationResult((snr >= rp.MaxError) ? 1 : 3);
+                }
+            }
+        }
+    }
+
+    unsafe internal static void Verify_SinFaz(TE01* te01, TLTR22* module)
+    {
+        const int Count = 4096;
+        int ch;
+        double fs, f, amplitude, rejection, phase;
+        double[][] data;
+        CalibrationSettings.ParametersStructOverall p = CalibrationSettings.CalibrationSettingsThis.SinFazParameters;
+
+        SetVerificationResult(0);
+        SetExt_Inputs(te01, 0);
+        SetAModule_Config(te01, 0, 0, 1, 0);
+        CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
+        fs = GetFreqDiskr(module);
+        foreach (double generation in p.FrequencyGeneration)
+        {
+            f = CoherentFrequency(generation, fs, Count);
+            foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+            {
+                if (!RangeSelected(rp.Range))
+                {
+                    continue;
+                }
+                if (Stopped())
+                {
+                    return;
+                }
+                SetModuleRange(module, rp.Range, true);
+                StartSygnal(te01, f, rp.Voltage[0]);
+                data = ReadChannels(module, Count, rp.Range, true);
+                for (ch = 0; ch < 4; ch++)
+                {
+                    amplitude = GetHarmonic(data[ch], f, fs, out phase);
+                    rejection = 20.0 * Math.Log10(rp.Voltage[0] / amplitude);
+                    AddLogMessage(string.Format("Синфазная помеха {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: подано {4} мВ, на выходе {5:f5} мВ, подавление {6:f2} дБ (не менее {7} дБ)",
+                        fs, f, rp.Range, ch + 1, rp.Voltage[0], amplitude, rejection, rp.MaxError));
+                    SetVerificationResult((rejection >= rp.MaxError) ? 1 : 3);
+                }
+            }
+        }
+    }
+
+    unsafe internal static void Verify_AFC(TE01* te01, TLTR22* module, bool DC)
+    {
+        const int Count = 4096;
+        int ch;
+        double fs, f, phase, deviation;
+        double[] real = new double[4];
+        double[] ideal = new double[4];
+        double[][] data;
+        CalibrationSettings.ParametersStructOverall p = DC ? CalibrationSettings.CalibrationSettingsThis.AFC_DC : CalibrationSettings.CalibrationSettingsThis.AFC_AC;
+
+        SetVerificationResult(0);
+        UpdateAFCLogWondow(null, null, 0, 0, 0);
+        SetExt_Inputs(te01, 0);
+        SetAModule_Config(te01, 2, 0, 0, 0);
+        CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
+        fs = GetFreqDiskr(module);
+        foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+        {
+            if (!RangeSelected(rp.Range))
+            {
+                continue;
+            }
+            SetModuleRange(module, rp.Range, !DC);
+            deviation = 0.0;
+            foreach (double generation in p.FrequencyGeneration)
+            {
+                if (Stopped())
+                {
+                    return;
+                }
+                f = CoherentFrequency(generation, fs, Count);
+                StartSygnal(te01, f, rp.Voltage[0]);
+                data = ReadChannels(module, Count, rp.Range, true);
+                for (ch = 0; ch < 4; ch++)
+                {
+                    if (DC)
+                    {
+                        Remove_DC(data[ch], 0, Count);
+                    }
+                    real[ch] = GetHarmonic(data[ch], f, fs, out phase);
+                    ideal[ch] = rp.Voltage[0];
+                    deviation = Math.Max(deviation, abs(20.0 * Math.Log10(real[ch] / ideal[ch])));
+                }
+                UpdateAFCLogWondow(real, ideal, f, fs, rp.Range);
+                AddLogMessage(string.Format("АЧХ на {0} {1:f0} Гц, генерация {2:f1} Гц, диапазон {3} мВ: {4:f3} {5:f3} {6:f3} {7:f3} дБ",
+                    DC ? "DC" : "AC", fs, f, rp.Range, 20.0 * Math.Log10(real[0] / ideal[0]), 20.0 * Math.Log10(real[1] / ideal[1]), 20.0 * Math.Log10(real[2] / ideal[2]), 20.0 * Math.Log10(real[3] / ideal[3])));
+            }
+            AddLogMessage(string.Format("АЧХ на {0}, диапазон {1} мВ: наибольшее отклонение {2:f3} дБ (допуск {3} дБ)", DC ? "DC" : "AC", rp.Range, deviation, rp.MaxError));
+            SetVerificationResult((deviation <= rp.MaxError) ? 1 : 3);
+        }
+    }
+
+    /// <summary>
+    /// Сравнение фаз по вкладке "Дополнительно": частота дискретизации и режим входа модуля,
+    /// диапазон - выбранный, иначе 10 В
+    /// </summary>
+    unsafe internal static double SetPhazeModule(TLTR22* module, out double Range_mV)
+    {
+        metrologia.MainForm form = metrologia.ClassMain.ThisMainForm;
+        int selected = form.comboBoxAutogenerationRanges.SelectedIndex;
+
+        Range_mV = CalibrationSettings.ModuleRangeValuesMvByOrder[(selected > 0) ? selected - 1 : CalibrationSettings.NumRanges - 1];
+        CalibrationSettings.SetFrequency(module, double.Parse(form.comboBoxPhazeDiskFreq.Text));
+        SetModuleRange(module, Range_mV, !form.checkBoxPhazeACDC.Checked);
+        return GetFreqDiskr(module);
+    }
+
+    /// <summary>
+    /// Синус частоты генерации вкладки "Дополнительно" с амплитудой в половину диапазона на входах каналов
+    /// </summary>
+    unsafe internal static double StartPhazeSygnal(TE01* te01, double FreqDiskr, double Range_mV)
+    {
+        double f = CoherentFrequency((double)metrologia.ClassMain.ThisMainForm.numericUpDownPhazeGenFreq.Value, FreqDiskr, PhazeCount());
+
+        SetExt_Inputs(te01, 0);
+        SetAModule_Config(te01, 2, 0, 0, 0);
+        StartSygnal(te01, f, Range_mV / 2.0);
+        return f;
+    }
+
+    internal static int PhazeCount()
+    {
+        return (int)metrologia.ClassMain.ThisMainForm.numericUpDownNumPhiriePsets.Value;
+    }
+
+    /// <summary>
+    /// Фаза каждого канала на частоте генерации, градусы
+    /// </summary>
+    internal static double[] GetPhazes(double[][] data, double Frequency, double FreqDiskr)
+    {
+        int ch;
+        double[] result = new double[4];
+
+        for (ch = 0; ch < 4; ch++)
+        {
+            if (metrologia.ClassMain.ThisMainForm.checkBoxPhazeACDC.Checked)
+            {
+                Remove_DC(data[ch], 0, data[ch].Length);
+            }
+            GetHarmonic(data[ch], Frequency, FreqDiskr, out result[ch]);
+            result[ch] = result[ch] * 180.0 / Math.PI;
+        }
+        return result;
+    }
+
+    internal static double PhazeDifference(double Phaze, double PhazeBase)
+    {
+        double d = Phaze - PhazeBase;
+        return d - 360.0 * Math.Round(d / 360.0);
+    }
+
+    unsafe internal static void ProcessPhazeOneModule(TE01* te01, TLTR22* module)
+    {
+        int ch;
+        double range;
+        double fs = SetPhazeModule(module, out range);
+        double f = StartPhazeSygnal(te01, fs, range);
+        double[] phazes = GetPhazes(ReadChannels(module, PhazeCount(), range, true), f, fs);
+
+        for (ch = 1; ch < 4; ch++)
+        {
+            AddLogMessage(string.Format("Фаза, генерация {0:f1} Гц, дискретизация {1:f1} Гц: канал {2} - канал 1 = {3:f4} град", f, fs, ch + 1, PhazeDifference(phazes[ch], phazes[0])));
+        }
+    }
+
+    unsafe internal static void ProcessPhaze(TE01* te01, TLTR22* module)
+    {
+        int ch;
+        int error;
+        double range, f;
+        double[] phazes, phazes2;
+        TLTR22* second = (TLTR22*)malloc((uint)sizeof(TLTR22));
+
+        memset(second, 0, (uint)sizeof(TLTR22));
+        // Второй модуль - на следующем месте того же крейта
+        error = LTR22_Open(second, *(uint*)(((long)module) + 4), *(ushort*)(((long)module) + 8), (sbyte*)(((long)module) + 12), (ushort)(*(ushort*)(((long)module) + 10) + 1));
+        try
+        {
+            if (error == 0)
+            {
+                error = LTR22_GetCalibrovka(second);
+            }
+            if (error != 0)
+            {
+                throw new Exception("Не открывается второй модуль " + error.ToString());
+            }
+            double fs = SetPhazeModule(module, out range);
+            SetPhazeModule(second, out range);
+            f = StartPhazeSygnal(te01, fs, range);
+            LTR22_SetSyncPriority(module, true);
+            LTR22_SetSyncPriority(second, false);
+            LTR22_StartADC(second, true);
+            LTR22_StartADC(module, true);
+            error = LTR22_SyncPhaze(module, 5000);
+            if (error != 0)
+            {
+                throw new Exception("Модули не запускаются синхронно " + error.ToString());
+            }
+            phazes = GetPhazes(GetChannels(module, PhazeCount(), range, true), f, fs);
+            phazes2 = GetPhazes(GetChannels(second, PhazeCount(), range, true), f, fs);
+            for (ch = 0; ch < 4; ch++)
+            {
+                AddLogMessage(string.Format("Фаза, генерация {0:f1} Гц, дискретизация {1:f1} Гц: канал {2}, модуль 2 - модуль 1 = {3:f4} град", f, fs, ch + 1, PhazeDifference(phazes2[ch], phazes[ch])));
+            }
+        }
+        finally
+        {
+            LTR22_StopADC(module);
+            LTR22_StopADC(second);
+            LTR22_Close(second);
+            free(second);
+        }
     }
 }

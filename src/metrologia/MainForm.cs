@@ -367,9 +367,52 @@ namespace metrologia
       thread.Start();
     }
 
-    private void WriteBroaching()
+    //Запись калибровочных коэффициентов из таблицы во флэш модуля с проверкой чтением
+    private unsafe void WriteBroaching()
     {
-      throw new NotImplementedException("запись коэффициентов");
+      if (RunProcess)
+      {
+        Module1.ErrorWork(new Exception(BusyMessage));
+        return;
+      }
+      try
+      {
+        RunProcess = true;
+        GetDataGridControl();
+        uint size = ChannelCount * ChannelDataSize;
+        byte[] written = new byte[size];
+        int error = Module1.LTR22_WriteBroaching(module, (byte*)CalibrationBlock(0, 0), size, true, true);
+        fixed (byte* data = written)
+        {
+          if (error == 0)
+          {
+            error = Module1.LTR22_ReadAVRBroaching(module, data, size, 0, 1000);
+          }
+        }
+        for (int i = 0; i < size && error == 0; i++)
+        {
+          if (written[i] != ((byte*)CalibrationBlock(0, 0))[i])
+          {
+            error = -1;
+          }
+        }
+        if (error != 0)
+        {
+          Module1.ErrorWork(new Exception("Не записываются калибровочные коэффициенты " + error.ToString()));
+        }
+        else
+        {
+          Module1.AddLogMessage("Калибровочные коэффициенты записаны в модуль");
+        }
+      }
+      catch (Exception ex)
+      {
+        Module1.ErrorWork(ex);
+      }
+      finally
+      {
+        RunProcess = false;
+      }
     }
 
     private unsafe void buttonSaveCalibCoeff_Click(object sender, EventArgs e)

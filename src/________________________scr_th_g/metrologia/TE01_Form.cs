@@ -418,9 +418,13 @@ namespace metrologia
       }
     }
 
-    private void buttonStartGenerationFDAC_Click(object sender, System.EventArgs e)
+    private unsafe void buttonStartGenerationFDAC_Click(object sender, System.EventArgs e)
     {
-      throw new NotImplementedException("генерация быстрого ЦАП");
+      int error = Module1.SetFDAC_Sin(te01, (double)numericUpDownFDACFreqSin.Value, (double)numericUpDownFDACAMPSin.Value, checkBoxUseEEPROMGeFDAC.Checked, checkBoxUseFastDACMhzExit.Checked);
+      if (error != 0)
+      {
+        Module1.ErrorWork(new Exception("Не запускается генерация быстрого ЦАП " + error.ToString()));
+      }
     }
 
     private void TE01Form_FormClosing(object sender, FormClosingEventArgs e)

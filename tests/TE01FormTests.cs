@@ -1,0 +1,93 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using metrologia;
+using Xunit;
+
+namespace metrologia.Tests
+{
+    public class TE01FormTests : IDisposable
+    {
+        private readonly TE01Form dialog;
+
+        public unsafe TE01FormTests()
+        {
+            MainForm form = Stand.Form;
+            dialog = new TE01Form(MainForm.te01);
+        }
+
+        public void Dispose()
+        {
+            TE01Form.ReadThreadRunning = false;
+            Thread.Sleep(100);
+            dialog.Dispose();
+        }
+
+        private T Control<T>(string name)
+        {
+            return (T)typeof(TE01Form).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+        }
+
+        private void Handler(string name, EventArgs e)
+        {
+            typeof(TE01Form).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, e });
+        }
+
+        private void Type(string box, string text)
+        {
+            Control<TextBox>(box).Text = text;
+            Handler(box + "_KeyPress", new KeyPressEventArgs('\r'));
+        }
+
+        private double[] Readings(int count)
+        {
+            double[] values = new double[count];
+            for (int i = 0; i < count; i++)
+            {
+                Thread.Sleep(25);
+                values[i] = double.Parse(Control<TextBox>("textBoxADC_U_Value").Text);
+            }
+            return values;
+        }
+
+        [Fact]
+        public void DacLevelsAreReadBackByTheVoltmeter()
+        {
+            Type("textBoxSlowDAC", "1500");
+            Control<ComboBox>("comboBoxUADC_Source").SelectedIndex = 3;
+            Assert.InRange(Readings(5).Last(), 1497.0, 1503.0);
+
+            Type("textBoxDDAC_Value", "-2500");
+            Control<ComboBox>("comboBoxUADC_Source").SelectedIndex = 2;
+            Assert.InRange(Readings(5).Last(), -2501.0, -2499.0);
+            Assert.Equal(7500, Control<TrackBar>("trackBarFastDAC").Value);
+
+            Type("textBoxDDAC_Value", "минус");
+            Assert.Contains("FormatException", Stand.Form.toolStripStatusLabel1.Text);
+            Assert.InRange(Readings(5).Last(), -2501.0, -2499.0);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public unsafe void SineOfTheFastDacSwingsOverItsAmplitude(bool eeprom)
+        {
+            ushort[] zeros = new ushort[20000];
+            fixed (ushort* data = zeros)
+            {
+                Module1.TE01WriteMemoryRandom(MainForm.te01, 0, 20000, data, 0);
+            }
+            Control<ComboBox>("comboBoxUADC_Source").SelectedIndex = 2;
+            Control<NumericUpDown>("numericUpDownFDACFreqSin").Value = 1000;
+            Control<NumericUpDown>("numericUpDownFDACAMPSin").Value = 1000;
+            Control<CheckBox>("checkBoxUseEEPROMGeFDAC").Checked = eeprom;
+            Handler("buttonStartGenerationFDAC_Click", EventArgs.Empty);
+
+            double[] values = Readings(60);
+            Assert.InRange(values.Max(), 900.0, 1001.0);
+            Assert.InRange(values.Min(), -1001.0, -900.0);
+        }
+    }
+}
