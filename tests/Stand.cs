@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -53,6 +55,45 @@ namespace metrologia.Tests
         public static T Control<T>(string name)
         {
             return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(Form);
+        }
+
+        /// <summary>
+        /// Picks a range ("Все диапазоны" = 0, then 0,03 ... 10 В) and a sampling frequency ("Все частоты" = null)
+        /// </summary>
+        public static void Pick(int range, string frequency)
+        {
+            Control<ComboBox>("comboBoxAutogenerationRanges").SelectedIndex = range;
+            ComboBox frequencies = Control<ComboBox>("comboBoxVerificationFreq");
+            if (frequency == null)
+            {
+                frequencies.SelectedIndex = 0;
+            }
+            else
+            {
+                frequencies.SelectedItem = frequency;
+            }
+        }
+
+        /// <summary>
+        /// The log lines that a job adds
+        /// </summary>
+        public static string[] LogOf(Action job)
+        {
+            ListBox log = Form.listBoxCalibrationStatus;
+            int first = log.Items.Count;
+            job();
+            return log.Items.Cast<object>().Skip(first).Select(item => item.ToString()).ToArray();
+        }
+
+        public static string[] Verify(int type)
+        {
+            Control<ComboBox>("comboBoxVerificationType").SelectedIndex = type;
+            return LogOf(() => Call("RunVerification"));
+        }
+
+        public static Color Panel
+        {
+            get { return Control<Panel>("panelShowVerifyStatus").BackColor; }
         }
 
         /// <summary>
