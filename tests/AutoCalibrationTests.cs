@@ -53,11 +53,12 @@ namespace metrologia.Tests
             Assert.True(CalibratedError() > 0.3);
 
             Stand.Pick(4, "39062");
-            Stand.Control<CheckBox>("checkBoxWriteCalibCoeffAfterAutoCalib").Checked = true;
+            Stand.OnWindow(() => Stand.Control<CheckBox>("checkBoxWriteCalibCoeffAfterAutoCalib").Checked = true);
+            int first = form.listBoxCalibrationStatus.Items.Count;
             string[] log = Stand.LogOf(() =>
             {
                 Stand.Call("RunCalibrovka");
-                for (int wait = 0; wait < 100 && !form.listBoxCalibrationStatus.Items.Contains("Калибровочные коэффициенты записаны в модуль"); wait++)
+                for (int wait = 0; wait < 100 && !form.listBoxCalibrationStatus.Items.Cast<object>().Skip(first).Contains("Калибровочные коэффициенты записаны в модуль"); wait++)
                 {
                     Thread.Sleep(100);
                 }
@@ -81,7 +82,7 @@ namespace metrologia.Tests
         {
             MainForm form = Stand.Form;
             Stand.Pick(0, "39062");
-            Stand.Control<CheckBox>("checkBoxWriteCalibCoeffAfterAutoCalib").Checked = true;
+            Stand.OnWindow(() => Stand.Control<CheckBox>("checkBoxWriteCalibCoeffAfterAutoCalib").Checked = true);
             byte[] before = Flash();
 
             string[] log = Stand.LogOf(() =>

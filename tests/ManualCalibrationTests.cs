@@ -65,13 +65,13 @@ namespace metrologia.Tests
         [Fact]
         public void WriteThenReadBringsBackTheWrittenCoefficients()
         {
-            GridRow.Cells[1].Value = "1.012500";
-            GridRow.Cells[2].Value = "-3.250000";
+            Stand.OnWindow(() => GridRow.Cells[1].Value = "1.012500");
+            Stand.OnWindow(() => GridRow.Cells[2].Value = "-3.250000");
             Stand.Call("WriteBroaching");
             Assert.Equal("Калибровочные коэффициенты записаны в модуль", LastLogLine);
 
-            GridRow.Cells[1].Value = "2";
-            GridRow.Cells[2].Value = "7";
+            Stand.OnWindow(() => GridRow.Cells[1].Value = "2");
+            Stand.OnWindow(() => GridRow.Cells[2].Value = "7");
             Stand.Call("button3_Click", null, null);
             Assert.Equal("1.012500", GridRow.Cells[1].Value);
             Assert.Equal("-3.250000", GridRow.Cells[2].Value);
@@ -81,7 +81,7 @@ namespace metrologia.Tests
         public void SavedCoefficientsLoadBack()
         {
             string path = Path.Combine(Path.GetTempPath(), "coefficients-" + Guid.NewGuid().ToString("N") + ".txt");
-            GridRow.Cells[1].Value = "0.987650";
+            Stand.OnWindow(() => GridRow.Cells[1].Value = "0.987650");
             AnswerFileDialog("buttonSaveCalibCoeff_Click", path);
 
             string[] lines = File.ReadAllLines(path, Encoding.Unicode);
@@ -89,7 +89,7 @@ namespace metrologia.Tests
             Assert.Equal(25 * 6 * 4, lines.Count(l => l.StartsWith("Канал ")));
             Assert.Contains("Канал 0 scale = 0.987650", lines[1 + 1 + 3 * 5 + 1]);
 
-            GridRow.Cells[1].Value = "3";
+            Stand.OnWindow(() => GridRow.Cells[1].Value = "3");
             AnswerFileDialog("buttonLoadCoeff_Click", path);
             Assert.Equal("0.987650", GridRow.Cells[1].Value);
 

@@ -62,16 +62,19 @@ namespace metrologia.Tests
         /// </summary>
         public static void Pick(int range, string frequency)
         {
-            Control<ComboBox>("comboBoxAutogenerationRanges").SelectedIndex = range;
-            ComboBox frequencies = Control<ComboBox>("comboBoxVerificationFreq");
-            if (frequency == null)
+            OnWindow(() =>
             {
-                frequencies.SelectedIndex = 0;
-            }
-            else
-            {
-                frequencies.SelectedItem = frequency;
-            }
+                Control<ComboBox>("comboBoxAutogenerationRanges").SelectedIndex = range;
+                ComboBox frequencies = Control<ComboBox>("comboBoxVerificationFreq");
+                if (frequency == null)
+                {
+                    frequencies.SelectedIndex = 0;
+                }
+                else
+                {
+                    frequencies.SelectedItem = frequency;
+                }
+            });
         }
 
         /// <summary>
@@ -87,7 +90,7 @@ namespace metrologia.Tests
 
         public static string[] Verify(int type)
         {
-            Control<ComboBox>("comboBoxVerificationType").SelectedIndex = type;
+            OnWindow(() => Control<ComboBox>("comboBoxVerificationType").SelectedIndex = type);
             return LogOf(() => Call("RunVerification"));
         }
 

@@ -47,7 +47,8 @@ namespace metrologia.Tests
             for (int i = 0; i < count; i++)
             {
                 Thread.Sleep(25);
-                values[i] = double.Parse(Control<TextBox>("textBoxADC_U_Value").Text);
+                string text = Control<TextBox>("textBoxADC_U_Value").Text;
+                Assert.True(double.TryParse(text, out values[i]), "reading: '" + text + "'");
             }
             return values;
         }

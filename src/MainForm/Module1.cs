@@ -226,9 +226,24 @@ internal partial class Module1
         metrologia.MainForm.ErrorWorkProcess.ErrorProcess(ex);
         if ((metrologia.ClassMain.ThisMainForm != null) && (metrologia.ClassMain.ThisMainForm.toolStripStatusLabel1 != null))
         {
-            metrologia.ClassMain.ThisMainForm.toolStripStatusLabel1.Text = ex.ToString();
+            OnWindow(delegate { metrologia.ClassMain.ThisMainForm.toolStripStatusLabel1.Text = ex.ToString(); });
         }
         AddLogMessageUTS(ex.ToString());
+    }
+
+    /// <summary>
+    /// Окно меняется только в своём потоке: задания идут в своих потоках
+    /// </summary>
+    internal static void OnWindow(MethodInvoker action)
+    {
+        if (metrologia.ClassMain.ThisMainForm.InvokeRequired)
+        {
+            metrologia.ClassMain.ThisMainForm.Invoke(action);
+        }
+        else
+        {
+            action();
+        }
     }
 
     internal static void AddLogMessage(string message)
@@ -238,8 +253,11 @@ internal partial class Module1
             return;
         }
         metrologia.MainForm.LogFileThis.AddLogMessage(message);
-        metrologia.ClassMain.ThisMainForm.listBoxCalibrationStatus.Items.Add(message);
-        metrologia.ClassMain.ThisMainForm.listBoxCalibrationStatus.SelectedIndex = (metrologia.ClassMain.ThisMainForm.listBoxCalibrationStatus.Items.Count-1);
+        OnWindow(delegate
+        {
+            metrologia.ClassMain.ThisMainForm.listBoxCalibrationStatus.Items.Add(message);
+            metrologia.ClassMain.ThisMainForm.listBoxCalibrationStatus.SelectedIndex = (metrologia.ClassMain.ThisMainForm.listBoxCalibrationStatus.Items.Count-1);
+        });
         AddLogMessageUTS(message);
     }
 
@@ -253,7 +271,7 @@ internal partial class Module1
         {
             VerificationResult = 0;
         }
-        metrologia.ClassMain.ThisMainForm.SetPanelVerifyStatus(Value);
+        OnWindow(delegate { metrologia.ClassMain.ThisMainForm.SetPanelVerifyStatus(Value); });
     }
 
     unsafe internal static void UpdateAFCLogWondow(double[] ValuesReal, double[] ValuesIdeal, double Frequency, double FreqDiskr, double Range_mV)
@@ -290,7 +308,7 @@ internal partial class Module1
 
         if (AddLogUTS == null)
         {
-            metrologia.ClassMain.ThisMainForm.UpdateAFCLogWindowUpdate(tempStrings);
+            OnWindow(delegate { metrologia.ClassMain.ThisMainForm.UpdateAFCLogWindowUpdate(tempStrings); });
         }
     }
 

@@ -262,7 +262,7 @@ namespace metrologia
       {
         RunProcess = true;
         Module1.AutoCalibrateADC(te01, module);
-        UpdateDataGridControl();
+        Module1.OnWindow(UpdateDataGridControl);
         completed = RunProcess;
       }
       catch (Exception ex)
