@@ -43,12 +43,17 @@ namespace metrologia.Tests
 
         private double[] Readings(int count)
         {
+            // The reading thread rewrites the box: a read may meet it empty
             double[] values = new double[count];
-            for (int i = 0; i < count; i++)
+            for (int i = 0, tries = 0; i < count; tries++)
             {
                 Thread.Sleep(25);
                 string text = Control<TextBox>("textBoxADC_U_Value").Text;
-                Assert.True(double.TryParse(text, out values[i]), "reading: '" + text + "'");
+                if (text != "")
+                {
+                    values[i++] = double.Parse(text);
+                }
+                Assert.True(tries < 10 * count);
             }
             return values;
         }

@@ -1239,25 +1239,21 @@ internal partial class Module1
         }
     }
 
-    unsafe internal static void Verify_SNR(TE01* te01, TLTR22* module)
-    {
-        const int Count = 4096;
-        int ch, j, k;
-        double fs, f, signal, noise, snr;
-        double[] Re = new double[Count];
-        double[] Im = new double[Count];
-        double[][] data;
-        CalibrationSettings.ParametersStructOverall p = CalibrationSettings.CalibrationSettingsThis.SNRParameters;
+    internal delegate void SygnalMeasure(double FreqDiskr, double Frequency, CalibrationSettings.RangeParametersStruct rp, double[][] data);
 
-        SetVerificationResult(0);
-        SetExt_Inputs(te01, 0);
-        SetAModule_Config(te01, 2, 0, 0, 0);
+    /// <summary>
+    /// Для каждой частоты генерации и выбранного диапазона настроек: синус амплитуды Voltage[0] на входах,
+    /// вход в режиме AC, Count отсчётов каждого канала в мВ
+    /// </summary>
+    unsafe internal static void MeasureSygnal(TE01* te01, TLTR22* module, CalibrationSettings.ParametersStructOverall p, int Count, SygnalMeasure measure)
+    {
+        double f;
+
         CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
-        fs = GetFreqDiskr(module);
+        double fs = GetFreqDiskr(module);
         foreach (double generation in p.FrequencyGeneration)
         {
             f = CoherentFrequency(generation, fs, Count);
-            k = (int)Math.Round(f * Count / fs);
             foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
             {
                 if (!RangeSelected(rp.Range))
@@ -1270,72 +1266,70 @@ internal partial class Module1
                 }
                 SetModuleRange(module, rp.Range, true);
                 StartSygnal(te01, f, rp.Voltage[0]);
-                data = ReadChannels(module, Count, rp.Range, true);
-                for (ch = 0; ch < 4; ch++)
-                {
-                    // Сигнал - бины генерации, шум - все остальные до половины частоты дискретизации
-                    Remove_DC(data[ch], 0, Count);
-                    cfft(data[ch], Count, Re, Im);
-                    signal = noise = 0.0;
-                    for (j = 0; j <= Count / 2; j++)
-                    {
-                        if (Math.Abs(j - k) <= 2)
-                        {
-                            signal += Re[j] * Re[j] + Im[j] * Im[j];
-                        }
-                        else
-                        {
-                            noise += Re[j] * Re[j] + Im[j] * Im[j];
-                        }
-                    }
-                    snr = 10.0 * Math.Log10(signal / noise);
-                    AddLogMessage(string.Format("SNR {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: амплитуда {4} мВ, сигнал/шум {5:f2} дБ (не менее {6} дБ)",
-                        fs, f, rp.Range, ch + 1, rp.Voltage[0], snr, rp.MaxError));
-                    SetVerificationResult((snr >= rp.MaxError) ? 1 : 3);
-                }
+                measure(fs, f, rp, ReadChannels(module, Count, rp.Range, true));
             }
         }
     }
 
-    unsafe internal static void Verify_SinFaz(TE01* te01, TLTR22* module)
+    unsafe internal static void Verify_SNR(TE01* te01, TLTR22* module)
     {
         const int Count = 4096;
-        int ch;
-        double fs, f, amplitude, rejection, phase;
-        double[][] data;
-        CalibrationSettings.ParametersStructOverall p = CalibrationSettings.CalibrationSettingsThis.SinFazParameters;
+        double[] Re = new double[Count];
+        double[] Im = new double[Count];
 
         SetVerificationResult(0);
         SetExt_Inputs(te01, 0);
-        SetAModule_Config(te01, 0, 0, 1, 0);
-        CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
-        fs = GetFreqDiskr(module);
-        foreach (double generation in p.FrequencyGeneration)
+        SetAModule_Config(te01, 2, 0, 0, 0);
+        MeasureSygnal(te01, module, CalibrationSettings.CalibrationSettingsThis.SNRParameters, Count, delegate(double fs, double f, CalibrationSettings.RangeParametersStruct rp, double[][] data)
         {
-            f = CoherentFrequency(generation, fs, Count);
-            foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+            int ch, j;
+            int k = (int)Math.Round(f * Count / fs);
+            double signal, noise, snr;
+
+            for (ch = 0; ch < 4; ch++)
             {
-                if (!RangeSelected(rp.Range))
+                // Сигнал - бины генерации, шум - все остальные до половины частоты дискретизации
+                Remove_DC(data[ch], 0, Count);
+                cfft(data[ch], Count, Re, Im);
+                signal = noise = 0.0;
+                for (j = 0; j <= Count / 2; j++)
                 {
-                    continue;
+                    if (Math.Abs(j - k) <= 2)
+                    {
+                        signal += Re[j] * Re[j] + Im[j] * Im[j];
+                    }
+                    else
+                    {
+                        noise += Re[j] * Re[j] + Im[j] * Im[j];
+                    }
                 }
-                if (Stopped())
-                {
-                    return;
-                }
-                SetModuleRange(module, rp.Range, true);
-                StartSygnal(te01, f, rp.Voltage[0]);
-                data = ReadChannels(module, Count, rp.Range, true);
-                for (ch = 0; ch < 4; ch++)
-                {
-                    amplitude = GetHarmonic(data[ch], f, fs, out phase);
-                    rejection = 20.0 * Math.Log10(rp.Voltage[0] / amplitude);
-                    AddLogMessage(string.Format("Синфазная помеха {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: подано {4} мВ, на выходе {5:f5} мВ, подавление {6:f2} дБ (не менее {7} дБ)",
-                        fs, f, rp.Range, ch + 1, rp.Voltage[0], amplitude, rejection, rp.MaxError));
-                    SetVerificationResult((rejection >= rp.MaxError) ? 1 : 3);
-                }
+                snr = 10.0 * Math.Log10(signal / noise);
+                AddLogMessage(string.Format("SNR {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: амплитуда {4} мВ, сигнал/шум {5:f2} дБ (не менее {6} дБ)",
+                    fs, f, rp.Range, ch + 1, rp.Voltage[0], snr, rp.MaxError));
+                SetVerificationResult((snr >= rp.MaxError) ? 1 : 3);
             }
-        }
+        });
+    }
+
+    unsafe internal static void Verify_SinFaz(TE01* te01, TLTR22* module)
+    {
+        SetVerificationResult(0);
+        SetExt_Inputs(te01, 0);
+        SetAModule_Config(te01, 0, 0, 1, 0);
+        MeasureSygnal(te01, module, CalibrationSettings.CalibrationSettingsThis.SinFazParameters, 4096, delegate(double fs, double f, CalibrationSettings.RangeParametersStruct rp, double[][] data)
+        {
+            int ch;
+            double amplitude, rejection, phase;
+
+            for (ch = 0; ch < 4; ch++)
+            {
+                amplitude = GetHarmonic(data[ch], f, fs, out phase);
+                rejection = 20.0 * Math.Log10(rp.Voltage[0] / amplitude);
+                AddLogMessage(string.Format("Синфазная помеха {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: подано {4} мВ, на выходе {5:f5} мВ, подавление {6:f2} дБ (не менее {7} дБ)",
+                    fs, f, rp.Range, ch + 1, rp.Voltage[0], amplitude, rejection, rp.MaxError));
+                SetVerificationResult((rejection >= rp.MaxError) ? 1 : 3);
+            }
+        });
     }
 
     unsafe internal static void Verify_AFC(TE01* te01, TLTR22* module, bool DC)
