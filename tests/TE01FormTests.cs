@@ -11,18 +11,26 @@ namespace metrologia.Tests
     public class TE01FormTests : IDisposable
     {
         private readonly TE01Form dialog;
+        private readonly IAsyncResult shown;
 
-        public unsafe TE01FormTests()
+        /// <summary>
+        /// "Запуск TE01" opens the dialog, as a user opens it; each test closes it, the next opens it again
+        /// </summary>
+        public TE01FormTests()
         {
-            MainForm form = Stand.Form;
-            dialog = new TE01Form(MainForm.te01);
+            shown = Stand.Form.BeginInvoke(new Action(() => Stand.Call("buttonStartTE01_Click", null, null)));
+            for (int wait = 0; dialog == null && wait < 200; wait++)
+            {
+                Thread.Sleep(50);
+                dialog = Application.OpenForms.OfType<TE01Form>().FirstOrDefault(f => f.Visible);
+            }
+            Assert.NotNull(dialog);
         }
 
         public void Dispose()
         {
-            TE01Form.ReadThreadRunning = false;
-            Thread.Sleep(100);
-            dialog.Dispose();
+            Stand.OnWindow(() => dialog.Close());
+            Stand.Form.EndInvoke(shown);
         }
 
         private T Control<T>(string name)
@@ -32,23 +40,29 @@ namespace metrologia.Tests
 
         private void Handler(string name, EventArgs e)
         {
-            typeof(TE01Form).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, e });
+            Stand.OnWindow(() => typeof(TE01Form).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, e }));
         }
 
         private void Type(string box, string text)
         {
-            Control<TextBox>(box).Text = text;
+            Stand.OnWindow(() => Control<TextBox>(box).Text = text);
             Handler(box + "_KeyPress", new KeyPressEventArgs('\r'));
+        }
+
+        private void Source(int index)
+        {
+            Stand.OnWindow(() => Control<ComboBox>("comboBoxUADC_Source").SelectedIndex = index);
         }
 
         private double[] Readings(int count)
         {
-            // The reading thread rewrites the box: a read may meet it empty
+            // The box is empty until the first reading
             double[] values = new double[count];
             for (int i = 0, tries = 0; i < count; tries++)
             {
                 Thread.Sleep(25);
-                string text = Control<TextBox>("textBoxADC_U_Value").Text;
+                string text = "";
+                Stand.OnWindow(() => text = Control<TextBox>("textBoxADC_U_Value").Text);
                 if (text != "")
                 {
                     values[i++] = double.Parse(text);
@@ -62,11 +76,11 @@ namespace metrologia.Tests
         public void DacLevelsAreReadBackByTheVoltmeter()
         {
             Type("textBoxSlowDAC", "1500");
-            Control<ComboBox>("comboBoxUADC_Source").SelectedIndex = 3;
+            Source(3);
             Assert.InRange(Readings(5).Last(), 1497.0, 1503.0);
 
             Type("textBoxDDAC_Value", "-2500");
-            Control<ComboBox>("comboBoxUADC_Source").SelectedIndex = 2;
+            Source(2);
             Assert.InRange(Readings(5).Last(), -2501.0, -2499.0);
             Assert.Equal(7500, Control<TrackBar>("trackBarFastDAC").Value);
 
@@ -85,10 +99,13 @@ namespace metrologia.Tests
             {
                 Module1.TE01WriteMemoryRandom(MainForm.te01, 0, 20000, data, 0);
             }
-            Control<ComboBox>("comboBoxUADC_Source").SelectedIndex = 2;
-            Control<NumericUpDown>("numericUpDownFDACFreqSin").Value = 1000;
-            Control<NumericUpDown>("numericUpDownFDACAMPSin").Value = 1000;
-            Control<CheckBox>("checkBoxUseEEPROMGeFDAC").Checked = eeprom;
+            Source(2);
+            Stand.OnWindow(() =>
+            {
+                Control<NumericUpDown>("numericUpDownFDACFreqSin").Value = 1000;
+                Control<NumericUpDown>("numericUpDownFDACAMPSin").Value = 1000;
+                Control<CheckBox>("checkBoxUseEEPROMGeFDAC").Checked = eeprom;
+            });
             Handler("buttonStartGenerationFDAC_Click", EventArgs.Empty);
 
             double[] values = Readings(60);

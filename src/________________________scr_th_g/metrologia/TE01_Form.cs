@@ -17,7 +17,7 @@ namespace metrologia
       while (ReadThreadRunning)
       {
         val = Module1.GetUADC_Val(te01, 100, false, 0);
-        textBoxADC_U_Value.Text = val.ToString();
+        Module1.OnWindow(delegate { textBoxADC_U_Value.Text = val.ToString(); });
         System.Threading.Thread.Sleep(20);
       }
     }
