@@ -11,14 +11,14 @@ namespace metrologia.Tests
 {
     public class AdditionalTests
     {
-        private static double[] PhaseDifferences(int type, decimal frequency)
+        private static double[] PhaseDifferences(int type, decimal frequency, decimal points = 8192)
         {
             Stand.Pick(0, null);
             Stand.OnWindow(() =>
             {
                 Stand.Control<ComboBox>("comboBoxAdditionalType").SelectedIndex = type;
                 Stand.Form.numericUpDownPhazeGenFreq.Value = frequency;
-                Stand.Form.numericUpDownNumPhiriePsets.Value = 8192;
+                Stand.Form.numericUpDownNumPhiriePsets.Value = points;
             });
             string[] log = Stand.LogOf(() => Stand.Call("SwitchAdditional"));
             return log.Select(line => double.Parse(Regex.Match(line, @"= (-?[0-9.]+) град").Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
@@ -47,6 +47,43 @@ namespace metrologia.Tests
         public void PhasesOfTheChannelsDifferInProportionToFrequency()
         {
             GrowInProportion(1, 3);
+        }
+
+        [Fact]
+        public void PointsTypedWithoutEnterAreTransformedAsTheLowerPowerOfTwo()
+        {
+            double[] typed = PhaseDifferences(0, 10000, 50000);
+            double[] rounded = PhaseDifferences(0, 10000, 32768);
+            Assert.Equal(4, typed.Length);
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.InRange(typed[i] - rounded[i], -0.03, 0.03);
+            }
+        }
+
+        [Fact]
+        public unsafe void MissingSecondModuleIsReportedAndTheNextComparisonRuns()
+        {
+            MainForm form = Stand.Form;
+            ushort* slot = (ushort*)((byte*)MainForm.module + 10);
+            ushort own = *slot;
+            string[] log;
+            Stand.OnWindow(() => Stand.Control<ComboBox>("comboBoxAdditionalType").SelectedIndex = 0);
+            *slot = 16;  // the crate's last slot: no module next to it
+            try
+            {
+                log = Stand.LogOf(() => Stand.Call("SwitchAdditional"));
+            }
+            finally
+            {
+                *slot = own;
+            }
+            Assert.Empty(log);
+            Assert.Contains("Не открывается второй модуль", form.toolStripStatusLabel1.Text);
+            string errors = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "Error.log");
+            Assert.Contains("Ошибка: Не открывается второй модуль", File.ReadAllText(errors));
+            Assert.False(form.RunProcess);
+            Assert.Equal(4, PhaseDifferences(0, 10000).Length);
         }
 
         [Fact]

@@ -1412,9 +1412,12 @@ internal partial class Module1
         return f;
     }
 
+    /// <summary>
+    /// Число точек фурье преобразования: степень двойки, которую преобразует cfft (как округляет поле по Enter)
+    /// </summary>
     internal static int PhazeCount()
     {
-        return (int)metrologia.ClassMain.ThisMainForm.numericUpDownNumPhiriePsets.Value;
+        return (int)Math.Pow(2d, (int)Math.Log((double)metrologia.ClassMain.ThisMainForm.numericUpDownNumPhiriePsets.Value, 2d));
     }
 
     /// <summary>
@@ -1446,14 +1449,22 @@ internal partial class Module1
     unsafe internal static void ProcessPhazeOneModule(TE01* te01, TLTR22* module)
     {
         int ch;
-        double range;
-        double fs = SetPhazeModule(module, out range);
-        double f = StartPhazeSygnal(te01, fs, range);
-        double[] phazes = GetPhazes(ReadChannels(module, PhazeCount(), range, true), f, fs);
+        double range, fs, f;
+        double[] phazes;
 
-        for (ch = 1; ch < 4; ch++)
+        try
         {
-            AddLogMessage(string.Format("Фаза, генерация {0:f1} Гц, дискретизация {1:f1} Гц: канал {2} - канал 1 = {3:f4} град", f, fs, ch + 1, PhazeDifference(phazes[ch], phazes[0])));
+            fs = SetPhazeModule(module, out range);
+            f = StartPhazeSygnal(te01, fs, range);
+            phazes = GetPhazes(ReadChannels(module, PhazeCount(), range, true), f, fs);
+            for (ch = 1; ch < 4; ch++)
+            {
+                AddLogMessage(string.Format("Фаза, генерация {0:f1} Гц, дискретизация {1:f1} Гц: канал {2} - канал 1 = {3:f4} град", f, fs, ch + 1, PhazeDifference(phazes[ch], phazes[0])));
+            }
+        }
+        catch (Exception ex)
+        {
+            ErrorWork(ex);
         }
     }
 
@@ -1496,6 +1507,10 @@ internal partial class Module1
             {
                 AddLogMessage(string.Format("Фаза, генерация {0:f1} Гц, дискретизация {1:f1} Гц: канал {2}, модуль 2 - модуль 1 = {3:f4} град", f, fs, ch + 1, PhazeDifference(phazes2[ch], phazes[ch])));
             }
+        }
+        catch (Exception ex)
+        {
+            ErrorWork(ex);
         }
         finally
         {
