@@ -1,8 +1,8 @@
 /*
- * Stand-in for the devices that metrologia drives, and for two Windows calls.
+ * Stand-in for the devices that metrologia drives, and for a Windows call.
  *
  * This library replaces the LTR22 module library (ltr22api), the TE01 calibration
- * stand library and kernel32's Sleep and GetTickCount.  It simulates the TE01 stand
+ * stand library and kernel32's Sleep.  It simulates the TE01 stand
  * wired to LTR22 modules in the slots of one crate: what the program measures is
  * computed from what it set.  It is not the maker's code; the layouts below are the
  * ones the program reads and writes.  Mono loads it through the <dllmap> of App.config.
@@ -41,9 +41,11 @@
  *   +54  byte    nonzero: channels switched to the external inputs (nothing there)
  *   +70  uint    last 24-bit voltmeter code (TE01GetData)
  *   +82  short   fast DAC DC level, mV     +84 double sine frequency, Hz
- *   +92  double[5] voltmeter scale   +132 double[5] voltmeter offset (by range)
+ *   +92  double[5] voltmeter scale   +132 double[5] voltmeter offset (by range): the EEPROM's
+ *                correction of the voltmeter's own error, mV = raw mV * scale + offset
  *   +176 double  sine amplitude, mV
- *   +300 double[4] slow DAC scale    +332 double[4] slow DAC offset (by range)
+ *   +300 double[4] slow DAC scale    +332 double[4] slow DAC offset (by range): the EEPROM's
+ *                correction of the slow DAC's own error, the level set = mV * scale + offset
  * TE01SetConfiguration masks: 0x1000 slow DAC, 0x2000 voltmeter range, 0x4000 fast DAC
  * (mode, limits, level, table, frequency, amplitude), 0x8000 commutation and voltmeter
  * source; 0xFF00 everything.  Memory words: RAM at 0..0xFFFF, EEPROM at 0x100000..0x10FFFF.
@@ -77,6 +79,12 @@ static const double OffsetCodes[CHANNELS] = { 90, -60, 120, -75 };
 static const double CommonModeLeak[CHANNELS] = { 1.0e-4, 1.6e-4, 0.8e-4, 1.3e-4 };
 static const double DelayUs[CHANNELS] = { 0.0, 1.5, 3.0, 4.5 };
 static const double NoiseCodes = 1.5;
+
+/* The stand's own errors, by range: out = in * gain + offset (mV); its EEPROM holds the coefficients that undo them */
+static const double VoltmeterGain[5] = { 1.0031, 1.0024, 0.9978, 1.0042, 0.9965 };
+static const double VoltmeterOffset[5] = { 2.7, -1.6, 0.09, -0.03, 0.011 };
+static const double SlowDacGain[4] = { 1.0018, 1.0021, 1.0033, 1.0 };
+static const double SlowDacOffset[4] = { -2.2, 1.2, 0.14, 0.0 };
 
 typedef struct {
     int open, running, armed, ac;
@@ -118,16 +126,13 @@ static double gauss(void)
 
 void Sleep(uint32_t milliseconds) { usleep(milliseconds * 1000u); }
 
-uint32_t GetTickCount(void) { return (uint32_t)(uint64_t)(stand_time() * 1000.0); }
-
 /* ---- the stand's outputs ---- */
 
 static double slow_dac(void)
 {
     static const double span[4] = { 20000, 8192, 500, 0 };
-    /* the slow DAC's own small error, measured by the voltmeter */
-    return ((stand.sdac_code - 32768) * span[stand.sdac_range & 3] / 65536.0) * 1.0002
-        + (stand.sdac_range == 3 ? 0.0 : 0.02);
+    int r = stand.sdac_range & 3;
+    return ((stand.sdac_code - 32768) * span[r] / 65536.0) * SlowDacGain[r] + SlowDacOffset[r];
 }
 
 /* Fast DAC: the sine part (ac) and the DC level, band-limited output */
@@ -190,8 +195,14 @@ int TE01ReadCoeffFromEEPROM(void *te01)
     int n;
     if (!te01) return ERR_ARGUMENT;
     AT(te01, uint8_t, 50) = (uint8_t)stand.revision;
-    for (n = 0; n < 5; n++) { AT(te01, double, 92 + 8 * n) = 1.0; AT(te01, double, 132 + 8 * n) = 0.0; }
-    for (n = 0; n < 4; n++) { AT(te01, double, 300 + 8 * n) = 1.0; AT(te01, double, 332 + 8 * n) = 0.0; }
+    for (n = 0; n < 5; n++) {
+        AT(te01, double, 92 + 8 * n) = 1.0 / VoltmeterGain[n];
+        AT(te01, double, 132 + 8 * n) = -VoltmeterOffset[n] / VoltmeterGain[n];
+    }
+    for (n = 0; n < 4; n++) {
+        AT(te01, double, 300 + 8 * n) = 1.0 / SlowDacGain[n];
+        AT(te01, double, 332 + 8 * n) = -SlowDacOffset[n] / SlowDacGain[n];
+    }
     return ERR_OK;
 }
 
@@ -230,7 +241,8 @@ int TE01GetData(void *te01, uint32_t *data)
     double s, code;
     if (!te01 || stand.uadc_range < 0 || stand.uadc_range > 4) return ERR_ARGUMENT;
     s = span[stand.uadc_range];
-    code = floor((voltmeter_input(stand_time()) + 0.0005 * gauss() + s / 2) / s * 16777216.0 + 0.5);
+    code = floor((voltmeter_input(stand_time()) * VoltmeterGain[stand.uadc_range] + VoltmeterOffset[stand.uadc_range]
+                  + 0.0005 * gauss() + s / 2) / s * 16777216.0 + 0.5);
     if (code < 0) code = 0;
     if (code > 16777215) code = 16777215;
     AT(te01, uint32_t, 70) = (uint32_t)code;
@@ -312,8 +324,6 @@ int LTR22_Close(void *module)
     AT(module, int, 0) = 0;
     return ERR_OK;
 }
-
-int LTR22_IsOpened(void *module) { return module_of(module) ? ERR_OK : ERR_NOT_OPEN; }
 
 int LTR22_GetCalibrovka(void *module)
 {
@@ -418,20 +428,6 @@ int LTR22_StopADC(void *module)
     Module *m = module_of(module);
     if (!m) return ERR_NOT_OPEN;
     m->running = m->armed = 0;
-    return ERR_OK;
-}
-
-/* Drops what was acquired until now */
-int LTR22_ClearBuffer(void *module, uint8_t wait)
-{
-    Module *m = module_of(module);
-    uint64_t now;
-    (void)wait;
-    if (!m) return ERR_NOT_OPEN;
-    if (m->running) {
-        now = (uint64_t)((stand_time() - m->t0) * m->fs);
-        if (now > m->frame) m->frame = now;
-    }
     return ERR_OK;
 }
 

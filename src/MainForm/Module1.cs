@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 using metrologia;
 using System.Runtime.InteropServices;
@@ -908,14 +907,6 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Точная частота дискретизации модуля, Гц
-    /// </summary>
-    unsafe internal static double GetFreqDiskr(TLTR22* module)
-    {
-        return 20000000.0 / (128.0 * *(byte*)(((long)module) + 52) * ((*(byte*)(((long)module) + 53) == 1) ? 3 : 2));
-    }
-
-    /// <summary>
     /// Ближайшая к Frequency частота с целым числом периодов в Count отсчётах
     /// </summary>
     internal static double CoherentFrequency(double Frequency, double FreqDiskr, int Count)
@@ -1014,7 +1005,7 @@ internal partial class Module1
     /// </summary>
     unsafe internal static double[,] MeasureDC(TE01* te01, TLTR22* module, double Range_mV, double[] Voltage, bool Calibrate, double[] Reference)
     {
-        int i, ch;
+        int i, ch, j;
         double[][] data;
         double[,] result = new double[4, Voltage.Length];
 
@@ -1025,7 +1016,10 @@ internal partial class Module1
             data = ReadChannels(module, 1024, Range_mV, Calibrate);
             for (ch = 0; ch < 4; ch++)
             {
-                result[ch, i] = data[ch].Average();
+                for (j = 0; j < data[ch].Length; j++)
+                {
+                    result[ch, i] += data[ch][j] / data[ch].Length;
+                }
             }
         }
         return result;
@@ -1096,17 +1090,19 @@ internal partial class Module1
 
     unsafe internal static void VerifyCalibrateADC_DC(TE01* te01, TLTR22* module)
     {
-        int ch, i;
+        int r, ch, i;
         double error;
         double[] reference;
         double[,] values;
+        CalibrationSettings.RangeParametersStruct rp;
         CalibrationSettings.DCParametersStruct p = CalibrationSettings.CalibrationSettingsThis.DCParameters;
 
         SetVerificationResult(0);
         ConnectSlowDAC(te01, false);
         double fs = CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
-        foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+        for (r = 0; r < p.RangeParameters.Length; r++)
         {
+            rp = p.RangeParameters[r];
             if (!RangeSelected(rp.Range))
             {
                 continue;
@@ -1123,8 +1119,8 @@ internal partial class Module1
                 for (ch = 0; ch < 4; ch++)
                 {
                     error = (values[ch, i] - reference[i]) / rp.Range * 100.0;
-                    AddLogMessage(string.Format("DC {0} Гц, диапазон {1} мВ, канал {2}: задано {3} мВ, АЦП U {4:f4} мВ, измерено {5:f4} мВ, погрешность {6:f4} % (допуск {7} %)",
-                        fs, rp.Range, ch + 1, rp.Voltage[i], reference[i], values[ch, i], error, rp.MaxError));
+                    AddLogMessage("DC " + fs.ToString() + " Гц, диапазон " + rp.Range.ToString() + " мВ, канал " + (ch + 1).ToString() + ": задано " + rp.Voltage[i].ToString() + " мВ, АЦП U " + reference[i].ToString("f4") +
+                        " мВ, измерено " + values[ch, i].ToString("f4") + " мВ, погрешность " + error.ToString("f4") + " % (допуск " + rp.MaxError.ToString() + " %)");
                     SetVerificationResult((abs(error) <= rp.MaxError) ? 1 : 3);
                 }
             }
@@ -1133,29 +1129,33 @@ internal partial class Module1
 
     unsafe internal static void Verify_Threshold(TE01* te01, TLTR22* module)
     {
-        int ch, n, code;
+        int r, i, ch, n, code;
         bool expected;
+        double u;
         uint[] words = new uint[4096];
         double[] values = new double[4096];
         byte[] overflow = new byte[4];
+        CalibrationSettings.RangeParametersStruct rp;
         CalibrationSettings.DCParametersStruct p = CalibrationSettings.CalibrationSettingsThis.ThresholdParameters;
 
         SetVerificationResult(0);
         ConnectSlowDAC(te01, true);
         CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
-        foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+        for (r = 0; r < p.RangeParameters.Length; r++)
         {
+            rp = p.RangeParameters[r];
             if (!RangeSelected(rp.Range))
             {
                 continue;
             }
             SetModuleRange(module, rp.Range, false);
-            foreach (double u in rp.Voltage)
+            for (i = 0; i < rp.Voltage.Length; i++)
             {
                 if (Stopped())
                 {
                     return;
                 }
+                u = rp.Voltage[i];
                 SetSDAC_Value(te01, u / 2.0);
                 code = (int)(u * 32768.0 / rp.Range);
                 expected = RangeADCPset(code) != code;
@@ -1180,8 +1180,7 @@ internal partial class Module1
                 }
                 for (ch = 0; ch < 4; ch++)
                 {
-                    AddLogMessage(string.Format("Переполнение, диапазон {0} мВ, канал {1}: подано {2} мВ, переполнение {3}, ожидалось {4}",
-                        rp.Range, ch + 1, u, overflow[ch] != 0 ? "есть" : "нет", expected ? "есть" : "нет"));
+                    AddLogMessage("Переполнение, диапазон " + rp.Range.ToString() + " мВ, канал " + (ch + 1).ToString() + ": подано " + u.ToString() + " мВ, переполнение " + ((overflow[ch] != 0) ? "есть" : "нет") + ", ожидалось " + (expected ? "есть" : "нет"));
                     SetVerificationResult(((overflow[ch] != 0) == expected) ? 1 : 3);
                 }
             }
@@ -1191,46 +1190,59 @@ internal partial class Module1
     unsafe internal static void VerifyCalibrateADC_AC(TE01* te01, TLTR22* module)
     {
         const int Count = 4096;
-        int ch;
-        double fs, f, amplitude, error, maxError, phase;
+        int a, g, r, e, i, ch;
+        double fs, f, u, amplitude, error, maxError, phase;
         double[][] data;
+        CalibrationSettings.ACParametersStruct p;
+        CalibrationSettings.RangeParametersStructAC rp;
+        CalibrationSettings.ACParametersStruct[] ac = CalibrationSettings.CalibrationSettingsThis.ACParameters;
 
         SetVerificationResult(0);
         SetExt_Inputs(te01, 0);
         SetAModule_Config(te01, 2, 0, 0, 0);
-        foreach (CalibrationSettings.ACParametersStruct p in CalibrationSettings.CalibrationSettingsThis.ACParameters)
+        for (a = 0; a < ac.Length; a++)
         {
+            p = ac[a];
             if (SelectedFrequency(p.FrequencyDiskretization) != p.FrequencyDiskretization)
             {
                 continue;
             }
-            CalibrationSettings.SetFrequency(module, p.FrequencyDiskretization);
-            fs = GetFreqDiskr(module);
-            foreach (CalibrationSettings.ACParametersFrequencyGeneration g in p.FrequencyGenerationParameters)
+            fs = CalibrationSettings.SetFrequency(module, p.FrequencyDiskretization);
+            for (g = 0; g < p.FrequencyGenerationParameters.Length; g++)
             {
-                f = CoherentFrequency(g.Frequency, fs, Count);
-                foreach (CalibrationSettings.RangeParametersStructAC rp in p.RangeParameters)
+                f = CoherentFrequency(p.FrequencyGenerationParameters[g].Frequency, fs, Count);
+                for (r = 0; r < p.RangeParameters.Length; r++)
                 {
+                    rp = p.RangeParameters[r];
                     if (!RangeSelected(rp.Range))
                     {
                         continue;
                     }
-                    maxError = Array.Find(g.RangeParametersError, e => e.Range == rp.Range).MaxError;
+                    maxError = 0.0;
+                    for (e = 0; e < p.FrequencyGenerationParameters[g].RangeParametersError.Length; e++)
+                    {
+                        if (p.FrequencyGenerationParameters[g].RangeParametersError[e].Range == rp.Range)
+                        {
+                            maxError = p.FrequencyGenerationParameters[g].RangeParametersError[e].MaxError;
+                            break;
+                        }
+                    }
                     SetModuleRange(module, rp.Range, true);
-                    foreach (double u in rp.Voltage)
+                    for (i = 0; i < rp.Voltage.Length; i++)
                     {
                         if (Stopped())
                         {
                             return;
                         }
+                        u = rp.Voltage[i];
                         StartSygnal(te01, f, u);
                         data = ReadChannels(module, Count, rp.Range, true);
                         for (ch = 0; ch < 4; ch++)
                         {
                             amplitude = GetHarmonic(data[ch], f, fs, out phase);
                             error = (amplitude - u) / u * 100.0;
-                            AddLogMessage(string.Format("AC {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: амплитуда {4} мВ, измерено {5:f4} мВ, погрешность {6:f4} % (допуск {7} %)",
-                                fs, f, rp.Range, ch + 1, u, amplitude, error, maxError));
+                            AddLogMessage("AC " + fs.ToString("f0") + " Гц, генерация " + f.ToString("f1") + " Гц, диапазон " + rp.Range.ToString() + " мВ, канал " + (ch + 1).ToString() + ": амплитуда " + u.ToString() +
+                                " мВ, измерено " + amplitude.ToString("f4") + " мВ, погрешность " + error.ToString("f4") + " % (допуск " + maxError.ToString() + " %)");
                             SetVerificationResult((abs(error) <= maxError) ? 1 : 3);
                         }
                     }
@@ -1247,15 +1259,17 @@ internal partial class Module1
     /// </summary>
     unsafe internal static void MeasureSygnal(TE01* te01, TLTR22* module, CalibrationSettings.ParametersStructOverall p, int Count, SygnalMeasure measure)
     {
+        int g, r;
         double f;
+        CalibrationSettings.RangeParametersStruct rp;
 
-        CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
-        double fs = GetFreqDiskr(module);
-        foreach (double generation in p.FrequencyGeneration)
+        double fs = CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
+        for (g = 0; g < p.FrequencyGeneration.Length; g++)
         {
-            f = CoherentFrequency(generation, fs, Count);
-            foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+            f = CoherentFrequency(p.FrequencyGeneration[g], fs, Count);
+            for (r = 0; r < p.RangeParameters.Length; r++)
             {
+                rp = p.RangeParameters[r];
                 if (!RangeSelected(rp.Range))
                 {
                     continue;
@@ -1304,8 +1318,8 @@ internal partial class Module1
                     }
                 }
                 snr = 10.0 * Math.Log10(signal / noise);
-                AddLogMessage(string.Format("SNR {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: амплитуда {4} мВ, сигнал/шум {5:f2} дБ (не менее {6} дБ)",
-                    fs, f, rp.Range, ch + 1, rp.Voltage[0], snr, rp.MaxError));
+                AddLogMessage("SNR " + fs.ToString("f0") + " Гц, генерация " + f.ToString("f1") + " Гц, диапазон " + rp.Range.ToString() + " мВ, канал " + (ch + 1).ToString() + ": амплитуда " + rp.Voltage[0].ToString() +
+                    " мВ, сигнал/шум " + snr.ToString("f2") + " дБ (не менее " + rp.MaxError.ToString() + " дБ)");
                 SetVerificationResult((snr >= rp.MaxError) ? 1 : 3);
             }
         });
@@ -1325,8 +1339,8 @@ internal partial class Module1
             {
                 amplitude = GetHarmonic(data[ch], f, fs, out phase);
                 rejection = 20.0 * Math.Log10(rp.Voltage[0] / amplitude);
-                AddLogMessage(string.Format("Синфазная помеха {0:f0} Гц, генерация {1:f1} Гц, диапазон {2} мВ, канал {3}: подано {4} мВ, на выходе {5:f5} мВ, подавление {6:f2} дБ (не менее {7} дБ)",
-                    fs, f, rp.Range, ch + 1, rp.Voltage[0], amplitude, rejection, rp.MaxError));
+                AddLogMessage("Синфазная помеха " + fs.ToString("f0") + " Гц, генерация " + f.ToString("f1") + " Гц, диапазон " + rp.Range.ToString() + " мВ, канал " + (ch + 1).ToString() + ": подано " + rp.Voltage[0].ToString() +
+                    " мВ, на выходе " + amplitude.ToString("f5") + " мВ, подавление " + rejection.ToString("f2") + " дБ (не менее " + rp.MaxError.ToString() + " дБ)");
                 SetVerificationResult((rejection >= rp.MaxError) ? 1 : 3);
             }
         });
@@ -1335,34 +1349,36 @@ internal partial class Module1
     unsafe internal static void Verify_AFC(TE01* te01, TLTR22* module, bool DC)
     {
         const int Count = 4096;
-        int ch;
+        int r, g, ch;
         double fs, f, phase, deviation;
+        string mode = DC ? "DC" : "AC";
         double[] real = new double[4];
         double[] ideal = new double[4];
         double[][] data;
+        CalibrationSettings.RangeParametersStruct rp;
         CalibrationSettings.ParametersStructOverall p = DC ? CalibrationSettings.CalibrationSettingsThis.AFC_DC : CalibrationSettings.CalibrationSettingsThis.AFC_AC;
 
         SetVerificationResult(0);
         UpdateAFCLogWondow(null, null, 0, 0, 0);
         SetExt_Inputs(te01, 0);
         SetAModule_Config(te01, 2, 0, 0, 0);
-        CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
-        fs = GetFreqDiskr(module);
-        foreach (CalibrationSettings.RangeParametersStruct rp in p.RangeParameters)
+        fs = CalibrationSettings.SetFrequency(module, SelectedFrequency(p.FrequencyDiskretization));
+        for (r = 0; r < p.RangeParameters.Length; r++)
         {
+            rp = p.RangeParameters[r];
             if (!RangeSelected(rp.Range))
             {
                 continue;
             }
             SetModuleRange(module, rp.Range, !DC);
             deviation = 0.0;
-            foreach (double generation in p.FrequencyGeneration)
+            for (g = 0; g < p.FrequencyGeneration.Length; g++)
             {
                 if (Stopped())
                 {
                     return;
                 }
-                f = CoherentFrequency(generation, fs, Count);
+                f = CoherentFrequency(p.FrequencyGeneration[g], fs, Count);
                 StartSygnal(te01, f, rp.Voltage[0]);
                 data = ReadChannels(module, Count, rp.Range, true);
                 for (ch = 0; ch < 4; ch++)
@@ -1376,10 +1392,10 @@ internal partial class Module1
                     deviation = Math.Max(deviation, abs(20.0 * Math.Log10(real[ch] / ideal[ch])));
                 }
                 UpdateAFCLogWondow(real, ideal, f, fs, rp.Range);
-                AddLogMessage(string.Format("АЧХ на {0} {1:f0} Гц, генерация {2:f1} Гц, диапазон {3} мВ: {4:f3} {5:f3} {6:f3} {7:f3} дБ",
-                    DC ? "DC" : "AC", fs, f, rp.Range, 20.0 * Math.Log10(real[0] / ideal[0]), 20.0 * Math.Log10(real[1] / ideal[1]), 20.0 * Math.Log10(real[2] / ideal[2]), 20.0 * Math.Log10(real[3] / ideal[3])));
+                AddLogMessage("АЧХ на " + mode + " " + fs.ToString("f0") + " Гц, генерация " + f.ToString("f1") + " Гц, диапазон " + rp.Range.ToString() + " мВ: " + (20.0 * Math.Log10(real[0] / ideal[0])).ToString("f3") + " " +
+                    (20.0 * Math.Log10(real[1] / ideal[1])).ToString("f3") + " " + (20.0 * Math.Log10(real[2] / ideal[2])).ToString("f3") + " " + (20.0 * Math.Log10(real[3] / ideal[3])).ToString("f3") + " дБ");
             }
-            AddLogMessage(string.Format("АЧХ на {0}, диапазон {1} мВ: наибольшее отклонение {2:f3} дБ (допуск {3} дБ)", DC ? "DC" : "AC", rp.Range, deviation, rp.MaxError));
+            AddLogMessage("АЧХ на " + mode + ", диапазон " + rp.Range.ToString() + " мВ: наибольшее отклонение " + deviation.ToString("f3") + " дБ (допуск " + rp.MaxError.ToString() + " дБ)");
             SetVerificationResult((deviation <= rp.MaxError) ? 1 : 3);
         }
     }
@@ -1394,9 +1410,9 @@ internal partial class Module1
         int selected = form.comboBoxAutogenerationRanges.SelectedIndex;
 
         Range_mV = CalibrationSettings.ModuleRangeValuesMvByOrder[(selected > 0) ? selected - 1 : CalibrationSettings.NumRanges - 1];
-        CalibrationSettings.SetFrequency(module, double.Parse(form.comboBoxPhazeDiskFreq.Text));
+        double fs = CalibrationSettings.SetFrequency(module, double.Parse(form.comboBoxPhazeDiskFreq.Text));
         SetModuleRange(module, Range_mV, !form.checkBoxPhazeACDC.Checked);
-        return GetFreqDiskr(module);
+        return fs;
     }
 
     /// <summary>
@@ -1459,7 +1475,7 @@ internal partial class Module1
             phazes = GetPhazes(ReadChannels(module, PhazeCount(), range, true), f, fs);
             for (ch = 1; ch < 4; ch++)
             {
-                AddLogMessage(string.Format("Фаза, генерация {0:f1} Гц, дискретизация {1:f1} Гц: канал {2} - канал 1 = {3:f4} град", f, fs, ch + 1, PhazeDifference(phazes[ch], phazes[0])));
+                AddLogMessage("Фаза, генерация " + f.ToString("f1") + " Гц, дискретизация " + fs.ToString("f1") + " Гц: канал " + (ch + 1).ToString() + " - канал 1 = " + PhazeDifference(phazes[ch], phazes[0]).ToString("f4") + " град");
             }
         }
         catch (Exception ex)
@@ -1505,7 +1521,7 @@ internal partial class Module1
             phazes2 = GetPhazes(GetChannels(second, PhazeCount(), range, true), f, fs);
             for (ch = 0; ch < 4; ch++)
             {
-                AddLogMessage(string.Format("Фаза, генерация {0:f1} Гц, дискретизация {1:f1} Гц: канал {2}, модуль 2 - модуль 1 = {3:f4} град", f, fs, ch + 1, PhazeDifference(phazes2[ch], phazes[ch])));
+                AddLogMessage("Фаза, генерация " + f.ToString("f1") + " Гц, дискретизация " + fs.ToString("f1") + " Гц: канал " + (ch + 1).ToString() + ", модуль 2 - модуль 1 = " + PhazeDifference(phazes2[ch], phazes[ch]).ToString("f4") + " град");
             }
         }
         catch (Exception ex)

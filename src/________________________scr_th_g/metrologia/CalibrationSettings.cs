@@ -97,7 +97,7 @@ namespace metrologia
       else
       {
         Frequency = 20000000.0 / (n1 * 128 * ((UseDIV26 ? 1 : 0) + 2));
-        F22 = (int)Frequency;
+        F22 = Frequency;
       }
       return F22;
     }
