@@ -1354,6 +1354,7 @@ internal partial class Module1
         string mode = DC ? "DC" : "AC";
         double[] real = new double[4];
         double[] ideal = new double[4];
+        double[] level = new double[4];
         double[][] data;
         CalibrationSettings.RangeParametersStruct rp;
         CalibrationSettings.ParametersStructOverall p = DC ? CalibrationSettings.CalibrationSettingsThis.AFC_DC : CalibrationSettings.CalibrationSettingsThis.AFC_AC;
@@ -1389,11 +1390,12 @@ internal partial class Module1
                     }
                     real[ch] = GetHarmonic(data[ch], f, fs, out phase);
                     ideal[ch] = rp.Voltage[0];
-                    deviation = Math.Max(deviation, abs(20.0 * Math.Log10(real[ch] / ideal[ch])));
+                    level[ch] = 20.0 * Math.Log10(real[ch] / ideal[ch]);
+                    deviation = Math.Max(deviation, abs(level[ch]));
                 }
                 UpdateAFCLogWondow(real, ideal, f, fs, rp.Range);
-                AddLogMessage("АЧХ на " + mode + " " + fs.ToString("f0") + " Гц, генерация " + f.ToString("f1") + " Гц, диапазон " + rp.Range.ToString() + " мВ: " + (20.0 * Math.Log10(real[0] / ideal[0])).ToString("f3") + " " +
-                    (20.0 * Math.Log10(real[1] / ideal[1])).ToString("f3") + " " + (20.0 * Math.Log10(real[2] / ideal[2])).ToString("f3") + " " + (20.0 * Math.Log10(real[3] / ideal[3])).ToString("f3") + " дБ");
+                AddLogMessage("АЧХ на " + mode + " " + fs.ToString("f0") + " Гц, генерация " + f.ToString("f1") + " Гц, диапазон " + rp.Range.ToString() + " мВ: " + level[0].ToString("f3") + " " +
+                    level[1].ToString("f3") + " " + level[2].ToString("f3") + " " + level[3].ToString("f3") + " дБ");
             }
             AddLogMessage("АЧХ на " + mode + ", диапазон " + rp.Range.ToString() + " мВ: наибольшее отклонение " + deviation.ToString("f3") + " дБ (допуск " + rp.MaxError.ToString() + " дБ)");
             SetVerificationResult((deviation <= rp.MaxError) ? 1 : 3);
