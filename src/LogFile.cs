@@ -18,9 +18,10 @@ namespace metrologia
             Monitor.Enter(LogFile.SyncObject);
             try
             {
-                logger = new StreamWriter(LogFile.LogFilePath, true, System.Text.Encoding.Unicode);
-                logger.WriteLine(Message);
-                logger.Close();
+                using (logger = new StreamWriter(LogFile.LogFilePath, true, System.Text.Encoding.Unicode))
+                {
+                    logger.WriteLine(Message);
+                }
             }
             finally
             {

@@ -81,6 +81,10 @@ namespace metrologia.Tests
         public void SavedCoefficientsLoadBack()
         {
             string path = Path.Combine(Path.GetTempPath(), "coefficients-" + Guid.NewGuid().ToString("N") + ".txt");
+            Stand.OnWindow(() => GridRow.Cells[1].Value = "");
+            Stand.OnWindow(() => Stand.Call("buttonSaveCalibCoeff_Click", null, null));
+            Assert.Contains("FormatException", Stand.Form.toolStripStatusLabel1.Text);
+
             Stand.OnWindow(() => GridRow.Cells[1].Value = "0.987650");
             AnswerFileDialog("buttonSaveCalibCoeff_Click", path);
 

@@ -105,6 +105,7 @@ namespace metrologia
       InitializeComponent();
       if (InitializeApplication(tc, moduleThis) != 0)
       {
+        CreateHandle();
         Thread closingThread = new Thread(new ThreadStart(ClosingThread));
         closingThread.Start();
         return;
@@ -223,7 +224,7 @@ namespace metrologia
     public void ClosingThread()
     {
       Thread.Sleep(100);
-      Close();
+      Invoke(new MethodInvoker(Close));
     }
 
     public void UpdateAFCLogWindowUpdate(string[] NewValue)
@@ -421,7 +422,15 @@ namespace metrologia
       dialog.Filter = "Report files (*.txt)|*.txt|All files (*.*)|*.*";
       dialog.FilterIndex = 1;
       dialog.RestoreDirectory = true;
-      GetDataGridControl();
+      try
+      {
+        GetDataGridControl();
+      }
+      catch (Exception ex)
+      {
+        Module1.ErrorWork(ex);
+        return;
+      }
       if (dialog.ShowDialog() == DialogResult.OK)
       {
         if (File.Exists(dialog.FileName))
@@ -429,7 +438,7 @@ namespace metrologia
           File.Delete(dialog.FileName);
         }
         StreamWriter writer = new StreamWriter(dialog.FileName, true, Encoding.Unicode);
-        if (writer != null)
+        using (writer)
         {
           string serial = new string((sbyte*)((byte*)module + SerialNumberOffset));
           writer.WriteLine("Модуль LTR - 22, серийный номер " + serial);
@@ -489,7 +498,7 @@ namespace metrologia
         try
         {
           StreamReader reader = new StreamReader(dialog.FileName);
-          if (reader != null)
+          using (reader)
           {
             reader.ReadLine();
             for (int freqIndex = 0; freqIndex < FrequencyCount; freqIndex++)

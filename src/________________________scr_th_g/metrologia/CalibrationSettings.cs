@@ -148,9 +148,10 @@ namespace metrologia
       StreamWriter filStr = null;
       XmlSerializer xmlSer = null;
       xmlSer = new XmlSerializer(CalibrationSettingsThis.GetType());
-      filStr = new StreamWriter(CalibrationFilePath);
-      xmlSer.Serialize(filStr, CalibrationSettingsThis);
-      filStr.Close();
+      using (filStr = new StreamWriter(CalibrationFilePath))
+      {
+        xmlSer.Serialize(filStr, CalibrationSettingsThis);
+      }
     }
 
     public void LoadCalibrationSettings()
@@ -158,9 +159,10 @@ namespace metrologia
       StreamReader filStr = null;
       XmlSerializer xmlSer = null;
       xmlSer = new XmlSerializer(CalibrationSettingsThis.GetType());
-      filStr = new StreamReader(CalibrationFilePath);
-      CalibrationSettingsThis = (CalibrationSettingsStruct)xmlSer.Deserialize(filStr);
-      filStr.Close();
+      using (filStr = new StreamReader(CalibrationFilePath))
+      {
+        CalibrationSettingsThis = (CalibrationSettingsStruct)xmlSer.Deserialize(filStr);
+      }
     }
 
     /// <summary>

@@ -32,8 +32,8 @@ namespace metrologia
     {
       StreamWriter logWriter = null;
       lock (SyncObject)
+      using (logWriter = new StreamWriter(ErrorFilePath, true, Encoding.Unicode))
       {
-        logWriter = new StreamWriter(ErrorFilePath, true, Encoding.Unicode);
         DateTime now = DateTime.Now;
         logWriter.WriteLine("Время: " + now.ToString("G"));
         if (ex.Message != null)
@@ -41,7 +41,6 @@ namespace metrologia
         if (ex.StackTrace != null)
           logWriter.WriteLine("Стек: " + ex.StackTrace);
         logWriter.WriteLine();
-        logWriter.Close();
       }
     }
   }
