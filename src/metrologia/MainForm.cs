@@ -457,7 +457,6 @@ namespace metrologia
               }
             }
           }
-          writer.Close();
         }
       }
     }
@@ -527,7 +526,6 @@ namespace metrologia
                 }
               }
             }
-            reader.Close();
           }
         }
         catch (Exception ex)
