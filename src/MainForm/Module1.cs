@@ -278,29 +278,24 @@ internal partial class Module1
         int i;
         string[] tempStrings = null;
         double[] ValuesRelative = null;
-        tempStrings = null;
         if (ValuesReal != null)
         {
             ValuesRelative = new double[ValuesReal.Length];
             tempStrings = new string[7];
-            double temp, temp2, temp3, temp4;
             tempStrings[0] = FreqDiskr.ToString("f1");
             tempStrings[1] = Frequency.ToString("f1");
-            temp3 = Range_mV / 1000d;
-            tempStrings[2] = "+/-" + temp3.ToString("f2") + " В";
+            tempStrings[2] = "+/-" + (Range_mV / 1000d).ToString("f2") + " В";
 
             for (i = 0; i < ValuesRelative.Length; i++)
             {
                 if (ValuesIdeal != null)
                 {
                     ValuesRelative[i] = 20d * Math.Log10(ValuesReal[i] / ValuesIdeal[i]);
-                    temp4 = ValuesRelative[i];
-                    tempStrings[i + 3] = temp4.ToString("f3");
+                    tempStrings[i + 3] = ValuesRelative[i].ToString("f3");
                 }
                 else
                 {
-                    temp = ValuesReal[i];
-                    tempStrings[i + 3] = temp.ToString("f3");
+                    tempStrings[i + 3] = ValuesReal[i].ToString("f3");
                 }
             }
         }
@@ -338,12 +333,12 @@ internal partial class Module1
         {
             for (i = 0; i < 4; i++)
             {
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x48) = (float)0.030517578f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x4c) = (float)0.009155273f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 80) = (float)0.0030517578f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x54) = (float)0.00091552734f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x58) = (float)0.30517578f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x5c) = (float)0.091552734f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x48) = 0.030517578f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x4c) = 0.009155273f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 80) = 0.0030517578f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x54) = 0.00091552734f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x58) = 0.30517578f;
+                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x5c) = 0.091552734f;
             }
         }
     }
@@ -351,20 +346,17 @@ internal partial class Module1
     unsafe internal static double GetCalibVolts(TLTR22* module, double RangeAmp, int NumChannel, double NumPset)
     {
         double temp;
-        double result;
         temp = NumPset * *(float*)(((long)module) + 660 + (NumChannel * 2400) + (*(int*)(((long)module) + 56) * 96) + 24 + (CalibrationSettings.GetRangeNumberByValue(RangeAmp) * 4)) + *(float*)(((long)module) + 660 + (NumChannel * 2400) + (*(int*)(((long)module) + 56) * 96) + (CalibrationSettings.GetRangeNumberByValue(RangeAmp) * 4));
         temp = temp * RangeAmp / 32768.0;
 
-        result = temp;
-        return result;
+        return temp;
     }
 
     internal static int RangeADCPset(int Value)
     {
         Value = Math.Min(Value, 32767);
         Value = Math.Max(Value, -32768);
-        int result = Value;
-        return result;
+        return Value;
     }
 
     internal static void Remove_DC(double[] Values, int BeginNum, int Length)
@@ -385,8 +377,6 @@ internal partial class Module1
         {
            Values[num + BeginNum] = Values[num + BeginNum] - v;
         }
-
-        return;   
     }
 
     internal static void binreversRe(int n, double[] Re, double[] Im)
@@ -496,9 +486,7 @@ internal partial class Module1
 
     internal static double sqrtl(double _X)
     {
-        double result = sqrt(_X);
-
-        return result;
+        return sqrt(_X);
     }
 
     unsafe internal static void Initialize(TE01* te01)
@@ -506,12 +494,12 @@ internal partial class Module1
 
         TE01ReadCoeffFromEEPROM(te01);
 
-        *(short*)(((long)te01) + 36) = (short)10000;
-        *(short*)(((long)te01) + 34) = (short)(-10000);
-        *(sbyte*)(((long)te01) + 33) = (sbyte)0;
-        *(sbyte*)(((long)te01) + 41) = (sbyte)0;
-        *(sbyte*)(((long)te01) + 44) = (sbyte)0;
-        *(short*)(((long)te01) + 42) = (short)4000;
+        *(short*)(((long)te01) + 36) = 10000;
+        *(short*)(((long)te01) + 34) = -10000;
+        *(sbyte*)(((long)te01) + 33) = 0;
+        *(sbyte*)(((long)te01) + 41) = 0;
+        *(sbyte*)(((long)te01) + 44) = 0;
+        *(short*)(((long)te01) + 42) = 4000;
         *((double*)(((long)te01) + 84)) = 0.0;
         *(short*)(((long)te01) + 82) = 0;
 
@@ -540,7 +528,7 @@ internal partial class Module1
         int error;
         double d, d2;
         error = TE01GetData(te01, null);
-		d2 = (double)(*(uint*)(((long)te01) + 70));
+		d2 = *(uint*)(((long)te01) + 70);
 
         d = 0.0;
 
@@ -605,8 +593,6 @@ internal partial class Module1
         *(sbyte*)(((long)te01) + 41) = (sbyte)n;
 		TE01SetConfiguration(te01,8192);
 		Sleep(3000);
-
-        return;
     }
 
     unsafe internal static void SetAModule_Config(TE01* te01, int ch1_connection, int ch2_connection, int gnd32_connection, int voltmeter_connection)
@@ -635,14 +621,12 @@ internal partial class Module1
     unsafe internal static int LoadRAMSygnal(TE01* te01, int Sygnal_Type)
     {
         int i;
-        ushort* numPtr;
+        ushort* table;
         int result = 0;
-        int result2;
-        int num3 = 20000;
 
-        numPtr = (ushort*)malloc(40000);
+        table = (ushort*)malloc(40000);
 
-        if (numPtr != null)
+        if (table != null)
         {
 
             switch (Sygnal_Type)
@@ -650,59 +634,54 @@ internal partial class Module1
                 case 0:
                     for (i = 0; i < 20000; i++)
                     {
-                        *((ushort*)(numPtr + i)) = (ushort)((((uint)(int)(sin(((i * 2) * Math.PI) / 19999.0) * 0x7fff)) & 0xffff) + 0x8000);
+                        *(table + i) = (ushort)((((uint)(int)(sin(((i * 2) * Math.PI) / 19999.0) * 0x7fff)) & 0xffff) + 0x8000);
                     }
-                    result = TE01WriteMemoryRandom(te01, 0, 20000, numPtr, 0);
+                    result = TE01WriteMemoryRandom(te01, 0, 20000, table, 0);
                     break;
             }
-            free(numPtr);
+            free(table);
         }
         else
         {
             result = -3;
         }
 
-        result2 = result;
-        return result2;
+        return result;
     }
 
     unsafe internal static int LoadEEPROMSygnal(TE01* te01, int Sygnal_Type)
     {
         int i;
-        ushort* numPtr;
+        ushort* table;
         int result = 0;
-        int result2;
-        int num3 = 20000;
 
-        numPtr = (ushort*)malloc(40000);
+        table = (ushort*)malloc(40000);
 
-        if (numPtr != null)
+        if (table != null)
         {
             switch (Sygnal_Type)
             {
                 case 0:
                     for (i = 0; i < 20000; i++)
                     {
-                        *((ushort*)(numPtr + i)) = (ushort)(((uint)(int)(sin(((i * 2) * Math.PI) / 19999.0) * 0x7fff) & 0xffff) + 0x8000);
+                        *(table + i) = (ushort)(((uint)(int)(sin(((i * 2) * Math.PI) / 19999.0) * 0x7fff) & 0xffff) + 0x8000);
                     }
-                    result = TE01WriteMemoryRandom(te01, 1048576, 20000, numPtr, 0);
+                    result = TE01WriteMemoryRandom(te01, 1048576, 20000, table, 0);
                     break;
             }
-            free(numPtr);
+            free(table);
         }
         else
         {
             result = -3;
         }
 
-        result2 = result;
-        return result2;
+        return result;
     }
 
     unsafe internal static int SetSDAC_Value(TE01* pte01, double val)
     {
         int result = 0;
-        int result2;
         double d2;
         double d = abs(val);
         if (d == 0.0)
@@ -757,18 +736,14 @@ internal partial class Module1
 			val = 0;
 		}
 
-		if(val<65535)
+		if(val>65535)
 		{
-			val = val;
-		}
-		else
-		{
-			val = 65535;           
+			val = 65535;
 		}
 
-        ushort num2 = (ushort)(((uint)val) & 0xffff);
+        ushort code = (ushort)(((uint)val) & 0xffff);
         *(sbyte*)(((long)pte01) + 38) = (sbyte)result;
-		*(ushort*)(((long)pte01) + 39) = num2;
+		*(ushort*)(((long)pte01) + 39) = code;
 
         result = TE01SetConfiguration(pte01, 4096);
         if (result == 0)
@@ -776,8 +751,7 @@ internal partial class Module1
             Sleep(100);
         }
 
-        result2 = result;
-        return result2;
+        return result;
     }
 
     unsafe internal static int SetUADC_Config(TE01* te01, int Source)
@@ -789,8 +763,7 @@ internal partial class Module1
 
     internal static double abs(double _X)
     {
-        double result = fabs(_X);
-        return result;
+        return fabs(_X);
     }
 
     unsafe internal static double GetUADC_Val(TE01* te01, int count, bool setRange, double expected)
@@ -844,8 +817,8 @@ internal partial class Module1
         }
 
         *(sbyte*)(((long)te01) + 33) = (sbyte)((UseMhzExit && (Check_TE01A11(te01) == 1)) ? 3 : 1);
-        *(short*)(((long)te01) + 42) = (short)20000;
-        *(short*)(((long)te01) + 82) = (short)0;
+        *(short*)(((long)te01) + 42) = 20000;
+        *(short*)(((long)te01) + 82) = 0;
         *(double*)(((long)te01) + 84) = Frequency;
         *(double*)(((long)te01) + 176) = Amplitude;
 
