@@ -72,7 +72,7 @@ namespace metrologia.Tests
 
             Stand.OnWindow(() => GridRow.Cells[1].Value = "2");
             Stand.OnWindow(() => GridRow.Cells[2].Value = "7");
-            Stand.Call("button3_Click", null, null);
+            Stand.Call("buttonReadCalibCoeff_Click", null, null);
             Assert.Equal("1.012500", GridRow.Cells[1].Value);
             Assert.Equal("-3.250000", GridRow.Cells[2].Value);
         }

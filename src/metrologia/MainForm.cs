@@ -65,7 +65,7 @@ namespace metrologia
     private System.Windows.Forms.DataGridViewTextBoxColumn K4;
     private System.Windows.Forms.DataGridViewTextBoxColumn Z4;
     private System.Windows.Forms.CheckBox checkBoxUseInternalCommutation;
-    private System.Windows.Forms.Button button5;
+    private System.Windows.Forms.Button buttonStopVerification;
     private System.Windows.Forms.Button buttonStartVerification;
     public System.Windows.Forms.ComboBox comboBoxVerificationFreq;
     private System.Windows.Forms.ComboBox comboBoxVerificationType;
@@ -242,7 +242,7 @@ namespace metrologia
 
     public void AddThread(string[] NewValue)
     {
-      dataGridViewAFCData.Rows.Add((object[])NewValue);
+      dataGridViewAFCData.Rows.Add(NewValue);
       dataGridViewAFCData.Rows[dataGridViewAFCData.Rows.Count - 1].Selected = true;
     }
 
@@ -291,7 +291,7 @@ namespace metrologia
       new TE01Form(te01).ShowDialog();
     }
 
-    private unsafe void button3_Click(object sender, EventArgs e)
+    private unsafe void buttonReadCalibCoeff_Click(object sender, EventArgs e)
     {
       if (RunProcess)
       {
@@ -437,8 +437,7 @@ namespace metrologia
         {
           File.Delete(dialog.FileName);
         }
-        StreamWriter writer = new StreamWriter(dialog.FileName, true, Encoding.Unicode);
-        using (writer)
+        using (StreamWriter writer = new StreamWriter(dialog.FileName, true, Encoding.Unicode))
         {
           string serial = new string((sbyte*)((byte*)module + SerialNumberOffset));
           writer.WriteLine("Модуль LTR - 22, серийный номер " + serial);
@@ -496,8 +495,7 @@ namespace metrologia
       {
         try
         {
-          StreamReader reader = new StreamReader(dialog.FileName);
-          using (reader)
+          using (StreamReader reader = new StreamReader(dialog.FileName))
           {
             reader.ReadLine();
             for (int freqIndex = 0; freqIndex < FrequencyCount; freqIndex++)
@@ -647,7 +645,7 @@ namespace metrologia
       this.Column5 = new System.Windows.Forms.DataGridViewTextBoxColumn();
       this.label2 = new System.Windows.Forms.Label();
       this.comboBoxVerificationType = new System.Windows.Forms.ComboBox();
-      this.button5 = new System.Windows.Forms.Button();
+      this.buttonStopVerification = new System.Windows.Forms.Button();
       this.buttonStartVerification = new System.Windows.Forms.Button();
       this.tabPage4 = new System.Windows.Forms.TabPage();
       this.checkBoxPhazeACDC = new System.Windows.Forms.CheckBox();
@@ -879,7 +877,7 @@ namespace metrologia
       this.buttonReadCalibCoeff.TabIndex = 65;
       this.buttonReadCalibCoeff.Text = "Read";
       this.buttonReadCalibCoeff.UseVisualStyleBackColor = true;
-      this.buttonReadCalibCoeff.Click += new System.EventHandler(this.button3_Click);
+      this.buttonReadCalibCoeff.Click += new System.EventHandler(this.buttonReadCalibCoeff_Click);
       // 
       // buttonSaveCalibCoeff
       // 
@@ -908,7 +906,7 @@ namespace metrologia
       this.tabPage3.Controls.Add(this.dataGridViewAFCData);
       this.tabPage3.Controls.Add(this.label2);
       this.tabPage3.Controls.Add(this.comboBoxVerificationType);
-      this.tabPage3.Controls.Add(this.button5);
+      this.tabPage3.Controls.Add(this.buttonStopVerification);
       this.tabPage3.Controls.Add(this.buttonStartVerification);
       this.tabPage3.Location = new System.Drawing.Point(4, 25);
       this.tabPage3.Name = "tabPage3";
@@ -1002,16 +1000,16 @@ namespace metrologia
       this.comboBoxVerificationType.Text = "Режим DC";
       this.comboBoxVerificationType.SelectedIndexChanged += new System.EventHandler(this.comboBoxVerificationType_SelectedIndexChanged);
       // 
-      // button5
+      // buttonStopVerification
       // 
-      this.button5.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-      this.button5.Location = new System.Drawing.Point(226, 171);
-      this.button5.Name = "button5";
-      this.button5.Size = new System.Drawing.Size(75, 23);
-      this.button5.TabIndex = 72;
-      this.button5.Text = "Stop";
-      this.button5.UseVisualStyleBackColor = true;
-      this.button5.Click += new System.EventHandler(this.buttonStopAutoCalibration_Click);
+      this.buttonStopVerification.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+      this.buttonStopVerification.Location = new System.Drawing.Point(226, 171);
+      this.buttonStopVerification.Name = "buttonStopVerification";
+      this.buttonStopVerification.Size = new System.Drawing.Size(75, 23);
+      this.buttonStopVerification.TabIndex = 72;
+      this.buttonStopVerification.Text = "Stop";
+      this.buttonStopVerification.UseVisualStyleBackColor = true;
+      this.buttonStopVerification.Click += new System.EventHandler(this.buttonStopAutoCalibration_Click);
       // 
       // buttonStartVerification
       // 
