@@ -25,7 +25,7 @@ namespace metrologia
     unsafe TE01* te01;
     public unsafe TE01Form(TE01* te01This)
     {
-      System.Threading.Thread te01Form = null;
+      System.Threading.Thread readThread;
 
       bool ok = false;
       try
@@ -35,8 +35,8 @@ namespace metrologia
         te01 = te01This;
         Module1.Initialize(te01);
         ReadThreadRunning = true;
-        te01Form = new Thread(new ThreadStart(ReadValues));
-        te01Form.Start();
+        readThread = new Thread(new ThreadStart(ReadValues));
+        readThread.Start();
         ok = true;
       }
       finally
@@ -113,7 +113,7 @@ namespace metrologia
       this.trackBarFastDAC.TabIndex = 6;
       this.trackBarFastDAC.TickFrequency = 1000;
       this.trackBarFastDAC.Value = 10000;
-      this.trackBarFastDAC.Scroll += new System.EventHandler(this.trackBar1_Scroll);
+      this.trackBarFastDAC.Scroll += new System.EventHandler(this.trackBarFastDAC_Scroll);
       // 
       // textBoxADC_U_Value
       // 
@@ -356,28 +356,26 @@ namespace metrologia
     }
 
 
-    private unsafe void trackBar1_Scroll(object sender, System.EventArgs e)
+    private unsafe void trackBarFastDAC_Scroll(object sender, System.EventArgs e)
     {
       while (Module1.SetFDAC_DCValue(te01, trackBarFastDAC.Value - 10000, checkBoxUseFastDACMhzExit.Checked) != 0)
       {
         Module1.Sleep(1);
       }
-      textBoxDDAC_Value.Text = ((trackBarFastDAC.Value - 10000)).ToString();
+      textBoxDDAC_Value.Text = (trackBarFastDAC.Value - 10000).ToString();
     }
 
     private void textBoxDDAC_Value_KeyPress(object sender, KeyPressEventArgs e)
     {
-      Exception ex = null;
       if (e.KeyChar == '\r')
       {
         try
         {
           trackBarFastDAC.Value = ((int)float.Parse(textBoxDDAC_Value.Text)) + 10000;
-          trackBar1_Scroll(null, null);
+          trackBarFastDAC_Scroll(null, null);
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-          ex = ex1;
           Module1.ErrorWork(ex);
         }
       }
@@ -389,12 +387,11 @@ namespace metrologia
       {
         Module1.Sleep(1);
       }
-      textBoxSlowDAC.Text = ((trackBarSlowDAC.Value - 10000)).ToString();
+      textBoxSlowDAC.Text = (trackBarSlowDAC.Value - 10000).ToString();
     }
 
     private void textBoxSlowDAC_KeyPress(object sender, KeyPressEventArgs e)
     {
-      Exception ex = null;
       if (e.KeyChar == '\r')
       {
         try
@@ -402,9 +399,8 @@ namespace metrologia
           trackBarSlowDAC.Value = ((int)float.Parse(textBoxSlowDAC.Text)) + 10000;
           trackBarSlowDAC_Scroll(null, null);
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-          ex = ex1;
           Module1.ErrorWork(ex);
         }
       }
@@ -432,7 +428,7 @@ namespace metrologia
       ReadThreadRunning = false;
     }
 
-    protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+    protected override void Dispose(bool disposing)
     {
       if (disposing)
       {
