@@ -82,7 +82,7 @@ namespace metrologia
       if (NDIV26 < 1) NDIV26 = 1;
       if (NDIV26 > 15) NDIV26 = 15;
 
-      int ok;
+      int error;
 
       int N1 = NDIV52; double Fa = 20000000.0 / (N1 * 128 * 2);
       int N2 = NDIV26; double Fb = 20000000.0 / (N2 * 128 * 3);
@@ -91,15 +91,15 @@ namespace metrologia
       int n1 = N1;
       if (Math.Abs(Frequency - Fa) > Math.Abs(Frequency - Fb)) { UseDIV26 = true; n1 = N2; }
 
-      ok = Module1.LTR22_SetFreq(module, UseDIV26, (byte)n1);
-      double F22;
-      if (ok < 0) F22 = 0;
+      error = Module1.LTR22_SetFreq(module, UseDIV26, (byte)n1);
+      double result;
+      if (error < 0) result = 0;
       else
       {
         Frequency = 20000000.0 / (n1 * 128 * ((UseDIV26 ? 1 : 0) + 2));
-        F22 = Frequency;
+        result = Frequency;
       }
-      return F22;
+      return result;
     }
 
     /// <summary>
@@ -108,7 +108,7 @@ namespace metrologia
     public static int GetRangeNumberByValue(double RangeValueMv)
     {
       for (int i = 0; i < ModuleRangeValuesMvByOrder.Length;i++)
-        if (ModuleRangeValuesMvByOrder[i] == RangeValueMv) return (int)RangesByOrder[i];
+        if (ModuleRangeValuesMvByOrder[i] == RangeValueMv) return RangesByOrder[i];
 
       double DiffRanges = ModuleRangeValuesMvByOrder[0];
       double StepRanges = Math.Abs(DiffRanges - RangeValueMv);
@@ -122,7 +122,7 @@ namespace metrologia
       RangeValueMv = DiffRanges;
 
       for (int i = 0; i < ModuleRangeValuesMvByOrder.Length; i++)
-      if (ModuleRangeValuesMvByOrder[i] == RangeValueMv) return (int)RangesByOrder[i];
+      if (ModuleRangeValuesMvByOrder[i] == RangeValueMv) return RangesByOrder[i];
 
       return 0;
     }
@@ -145,10 +145,8 @@ namespace metrologia
 
     public void SaveCalibrationSettings()
     {
-      StreamWriter filStr = null;
-      XmlSerializer xmlSer = null;
-      xmlSer = new XmlSerializer(CalibrationSettingsThis.GetType());
-      using (filStr = new StreamWriter(CalibrationFilePath))
+      XmlSerializer xmlSer = new XmlSerializer(CalibrationSettingsThis.GetType());
+      using (StreamWriter filStr = new StreamWriter(CalibrationFilePath))
       {
         xmlSer.Serialize(filStr, CalibrationSettingsThis);
       }
@@ -156,10 +154,8 @@ namespace metrologia
 
     public void LoadCalibrationSettings()
     {
-      StreamReader filStr = null;
-      XmlSerializer xmlSer = null;
-      xmlSer = new XmlSerializer(CalibrationSettingsThis.GetType());
-      using (filStr = new StreamReader(CalibrationFilePath))
+      XmlSerializer xmlSer = new XmlSerializer(CalibrationSettingsThis.GetType());
+      using (StreamReader filStr = new StreamReader(CalibrationFilePath))
       {
         CalibrationSettingsThis = (CalibrationSettingsStruct)xmlSer.Deserialize(filStr);
       }

@@ -30,9 +30,8 @@ namespace metrologia
     /// </summary>
     public void ErrorProcess(Exception ex)
     {
-      StreamWriter logWriter = null;
       lock (SyncObject)
-      using (logWriter = new StreamWriter(ErrorFilePath, true, Encoding.Unicode))
+      using (StreamWriter logWriter = new StreamWriter(ErrorFilePath, true, Encoding.Unicode))
       {
         DateTime now = DateTime.Now;
         logWriter.WriteLine("Время: " + now.ToString("G"));

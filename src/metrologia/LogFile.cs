@@ -13,12 +13,10 @@ namespace metrologia
 
         public void AddLogMessage(string Message)
         {
-            StreamWriter logger = null;
-
             Monitor.Enter(LogFile.SyncObject);
             try
             {
-                using (logger = new StreamWriter(LogFile.LogFilePath, true, System.Text.Encoding.Unicode))
+                using (StreamWriter logger = new StreamWriter(LogFile.LogFilePath, true, System.Text.Encoding.Unicode))
                 {
                     logger.WriteLine(Message);
                 }
