@@ -311,9 +311,9 @@ internal partial class Module1
         int i;
         int num;
 
-        for (num = 0; num < 25; num++)
+        for (num = 0; num < CalibrationSettings.NumFrequency; num++)
         {
-            for (i = 0; i < 4; i++)
+            for (i = 0; i < CalibrationSettings.NumChannels; i++)
             {
                 *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x18) = 1f;
                 *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x1c) = 1f;
@@ -329,9 +329,9 @@ internal partial class Module1
     {
         int i;
         int num;
-        for (num = 0; num < 25; num++)
+        for (num = 0; num < CalibrationSettings.NumFrequency; num++)
         {
-            for (i = 0; i < 4; i++)
+            for (i = 0; i < CalibrationSettings.NumChannels; i++)
             {
                 *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x48) = 0.030517578f;
                 *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x4c) = 0.009155273f;
@@ -896,7 +896,7 @@ internal partial class Module1
         int error = 0;
 
         *(byte*)(((long)module) + 40) = (byte)(AC ? 1 : 0);
-        for (i = 0; (i < 4) && (error == 0); i++)
+        for (i = 0; (i < CalibrationSettings.NumChannels) && (error == 0); i++)
         {
             error = LTR22_SetADCRange(module, (byte)CalibrationSettings.GetRangeNumberByValue(Range_mV), (byte)i);
         }
@@ -917,8 +917,8 @@ internal partial class Module1
     {
         int i, ch;
         int error;
-        double[] data = new double[Count * 4];
-        double[][] result = new double[4][];
+        double[] data = new double[Count * CalibrationSettings.NumChannels];
+        double[][] result = new double[CalibrationSettings.NumChannels][];
 
         fixed (double* p = data)
         {
@@ -928,12 +928,12 @@ internal partial class Module1
         {
             throw new Exception("Не принимаются данные модуля " + error.ToString());
         }
-        for (ch = 0; ch < 4; ch++)
+        for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
         {
             result[ch] = new double[Count];
             for (i = 0; i < Count; i++)
             {
-                result[ch][i] = Calibrate ? GetCalibVolts(module, Range_mV, ch, data[i * 4 + ch]) : data[i * 4 + ch];
+                result[ch][i] = Calibrate ? GetCalibVolts(module, Range_mV, ch, data[i * CalibrationSettings.NumChannels + ch]) : data[i * CalibrationSettings.NumChannels + ch];
             }
         }
         return result;
@@ -980,14 +980,14 @@ internal partial class Module1
     {
         int i, ch, j;
         double[][] data;
-        double[,] result = new double[4, Voltage.Length];
+        double[,] result = new double[CalibrationSettings.NumChannels, Voltage.Length];
 
         for (i = 0; (i < Voltage.Length) && !Stopped(); i++)
         {
             SetSDAC_Value(te01, Voltage[i]);
             Reference[i] = GetUADC_Val(te01, 10, true, Voltage[i]);
             data = ReadChannels(module, 1024, Range_mV, Calibrate);
-            for (ch = 0; ch < 4; ch++)
+            for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
             {
                 for (j = 0; j < data[ch].Length; j++)
                 {
@@ -1037,7 +1037,7 @@ internal partial class Module1
 
                 // Приведение кодов к эталону АЦП U методом наименьших квадратов: код эталона = scale * код + offset
                 number = CalibrationSettings.GetRangeNumberByValue(range);
-                for (ch = 0; ch < 4; ch++)
+                for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
                 {
                     mx = my = sxx = sxy = 0.0;
                     for (i = 0; i < 3; i++)
@@ -1089,7 +1089,7 @@ internal partial class Module1
             }
             for (i = 0; i < rp.Voltage.Length; i++)
             {
-                for (ch = 0; ch < 4; ch++)
+                for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
                 {
                     error = (values[ch, i] - reference[i]) / rp.Range * 100.0;
                     AddLogMessage("DC " + fs.ToString() + " Гц, диапазон " + rp.Range.ToString() + " мВ, канал " + (ch + 1).ToString() + ": задано " + rp.Voltage[i].ToString() + " мВ, АЦП U " + reference[i].ToString("f4") +
@@ -1107,7 +1107,7 @@ internal partial class Module1
         double u;
         uint[] words = new uint[4096];
         double[] values = new double[4096];
-        byte[] overflow = new byte[4];
+        byte[] overflow = new byte[CalibrationSettings.NumChannels];
         CalibrationSettings.RangeParametersStruct rp;
         CalibrationSettings.DCParametersStruct p = CalibrationSettings.CalibrationSettingsThis.ThresholdParameters;
 
@@ -1151,7 +1151,7 @@ internal partial class Module1
                 {
                     throw new Exception("Не принимаются данные модуля " + n.ToString());
                 }
-                for (ch = 0; ch < 4; ch++)
+                for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
                 {
                     AddLogMessage("Переполнение, диапазон " + rp.Range.ToString() + " мВ, канал " + (ch + 1).ToString() + ": подано " + u.ToString() + " мВ, переполнение " + ((overflow[ch] != 0) ? "есть" : "нет") + ", ожидалось " + (expected ? "есть" : "нет"));
                     SetVerificationResult(((overflow[ch] != 0) == expected) ? 1 : 3);
@@ -1210,7 +1210,7 @@ internal partial class Module1
                         u = rp.Voltage[i];
                         StartSygnal(te01, f, u);
                         data = ReadChannels(module, Count, rp.Range, true);
-                        for (ch = 0; ch < 4; ch++)
+                        for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
                         {
                             amplitude = GetHarmonic(data[ch], f, fs, out phase);
                             error = (amplitude - u) / u * 100.0;
@@ -1273,7 +1273,7 @@ internal partial class Module1
             int k = (int)Math.Round(f * Count / fs);
             double signal, noise, snr;
 
-            for (ch = 0; ch < 4; ch++)
+            for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
             {
                 // Сигнал - бины генерации, шум - все остальные до половины частоты дискретизации
                 Remove_DC(data[ch], 0, Count);
@@ -1308,7 +1308,7 @@ internal partial class Module1
             int ch;
             double amplitude, rejection, phase;
 
-            for (ch = 0; ch < 4; ch++)
+            for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
             {
                 amplitude = GetHarmonic(data[ch], f, fs, out phase);
                 rejection = 20.0 * Math.Log10(rp.Voltage[0] / amplitude);
@@ -1325,9 +1325,9 @@ internal partial class Module1
         int r, g, ch;
         double fs, f, phase, deviation;
         string mode = DC ? "DC" : "AC";
-        double[] real = new double[4];
-        double[] ideal = new double[4];
-        double[] level = new double[4];
+        double[] real = new double[CalibrationSettings.NumChannels];
+        double[] ideal = new double[CalibrationSettings.NumChannels];
+        double[] level = new double[CalibrationSettings.NumChannels];
         double[][] data;
         CalibrationSettings.RangeParametersStruct rp;
         CalibrationSettings.ParametersStructOverall p = DC ? CalibrationSettings.CalibrationSettingsThis.AFC_DC : CalibrationSettings.CalibrationSettingsThis.AFC_AC;
@@ -1355,7 +1355,7 @@ internal partial class Module1
                 f = CoherentFrequency(p.FrequencyGeneration[g], fs, Count);
                 StartSygnal(te01, f, rp.Voltage[0]);
                 data = ReadChannels(module, Count, rp.Range, true);
-                for (ch = 0; ch < 4; ch++)
+                for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
                 {
                     if (DC)
                     {
@@ -1417,9 +1417,9 @@ internal partial class Module1
     internal static double[] GetPhazes(double[][] data, double Frequency, double FreqDiskr)
     {
         int ch;
-        double[] result = new double[4];
+        double[] result = new double[CalibrationSettings.NumChannels];
 
-        for (ch = 0; ch < 4; ch++)
+        for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
         {
             if (metrologia.ClassMain.ThisMainForm.checkBoxPhazeACDC.Checked)
             {
@@ -1448,7 +1448,7 @@ internal partial class Module1
             fs = SetPhazeModule(module, out range);
             f = StartPhazeSygnal(te01, fs, range);
             phazes = GetPhazes(ReadChannels(module, PhazeCount(), range, true), f, fs);
-            for (ch = 1; ch < 4; ch++)
+            for (ch = 1; ch < CalibrationSettings.NumChannels; ch++)
             {
                 AddLogMessage("Фаза, генерация " + f.ToString("f1") + " Гц, дискретизация " + fs.ToString("f1") + " Гц: канал " + (ch + 1).ToString() + " - канал 1 = " + PhazeDifference(phazes[ch], phazes[0]).ToString("f4") + " град");
             }
@@ -1494,7 +1494,7 @@ internal partial class Module1
             }
             phazes = GetPhazes(GetChannels(module, PhazeCount(), range, true), f, fs);
             phazes2 = GetPhazes(GetChannels(second, PhazeCount(), range, true), f, fs);
-            for (ch = 0; ch < 4; ch++)
+            for (ch = 0; ch < CalibrationSettings.NumChannels; ch++)
             {
                 AddLogMessage("Фаза, генерация " + f.ToString("f1") + " Гц, дискретизация " + fs.ToString("f1") + " Гц: канал " + (ch + 1).ToString() + ", модуль 2 - модуль 1 = " + PhazeDifference(phazes2[ch], phazes[ch]).ToString("f4") + " град");
             }
