@@ -308,37 +308,37 @@ internal partial class Module1
 
     unsafe internal static void SetDefaultFactoryCalib(TLTR22* module)
     {
-        int i;
-        int num;
+        int channel;
+        int freq;
 
-        for (num = 0; num < CalibrationSettings.NumFrequency; num++)
+        for (freq = 0; freq < CalibrationSettings.NumFrequency; freq++)
         {
-            for (i = 0; i < CalibrationSettings.NumChannels; i++)
+            for (channel = 0; channel < CalibrationSettings.NumChannels; channel++)
             {
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x18) = 1f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x1c) = 1f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x20) = 1f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x24) = 1f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 40) = 1f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x2c) = 1f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 24) = 1f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 28) = 1f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 32) = 1f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 36) = 1f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 40) = 1f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 44) = 1f;
             }
         }
     }
 
     unsafe internal static void SetDefaultUserCalib(TLTR22* module)
     {
-        int i;
-        int num;
-        for (num = 0; num < CalibrationSettings.NumFrequency; num++)
+        int channel;
+        int freq;
+        for (freq = 0; freq < CalibrationSettings.NumFrequency; freq++)
         {
-            for (i = 0; i < CalibrationSettings.NumChannels; i++)
+            for (channel = 0; channel < CalibrationSettings.NumChannels; channel++)
             {
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x48) = 0.030517578f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x4c) = 0.009155273f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 80) = 0.0030517578f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x54) = 0.00091552734f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x58) = 0.30517578f;
-                *(float*)(((long)module) + 660 + (i * 2400) + (num * 96) + 0x5c) = 0.091552734f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 72) = 0.030517578f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 76) = 0.009155273f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 80) = 0.0030517578f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 84) = 0.00091552734f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 88) = 0.30517578f;
+                *(float*)(((long)module) + 660 + (channel * 2400) + (freq * 96) + 92) = 0.091552734f;
             }
         }
     }
