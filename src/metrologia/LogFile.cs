@@ -1,6 +1,5 @@
 using System.Text;
 using System.IO;
-using System.Threading;
 using System.Reflection;
 
 namespace metrologia
@@ -13,17 +12,12 @@ namespace metrologia
 
         public void AddLogMessage(string Message)
         {
-            Monitor.Enter(LogFile.SyncObject);
-            try
+            lock (LogFile.SyncObject)
             {
                 using (StreamWriter logger = new StreamWriter(LogFile.LogFilePath, true, System.Text.Encoding.Unicode))
                 {
                     logger.WriteLine(Message);
                 }
-            }
-            finally
-            {
-                Monitor.Exit(LogFile.SyncObject);
             }
         }
 
